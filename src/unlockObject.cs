@@ -1,0 +1,42 @@
+using UnityEngine;
+
+public class unlockObject : MonoBehaviour {
+	
+	GameObject manager;
+	[HideInInspector]
+	public GameScript gs;
+	public int unlockLevel = 1;
+
+	// Use this for initialization
+	void Start () {
+		// Without a tagged manager or GameScript, the object is never removed.
+		manager = (GameObject)GameObject.FindGameObjectWithTag("manager");
+		if( manager != null )
+		{
+			gs = (GameScript)manager.GetComponent(typeof( GameScript )) as GameScript;
+			if( gs == null )
+			{
+				Debug.LogError("ERROR! Couldn't find GameScript on gameManager");
+				return;
+			}
+		}
+		else
+		{
+			Debug.Log("WARNING! Couldn't find game manager");
+			return;
+		}
+
+		OnUnlock( gs.m_SaveData.m_unlock );
+	}
+	
+	public void OnUnlock( int lockBits ) {
+
+		// Bit unlockLevel tests level N; e.g. level 3 checks mask 8.
+		int hasLockBit = 1 << unlockLevel;
+		if( ( lockBits & hasLockBit ) == hasLockBit )
+		{
+			// Destroying removes the object once its level is unlocked.
+			Destroy( gameObject );
+		}
+	}
+}
