@@ -2023,7 +2023,7 @@ public class GameScript : MonoBehaviour
 		return output;
 	}
     
-    public GameObject PlaySound(AudioClip sound, Vector3 pos, float pit, float vol, bool loop, GameObject parentObj, int pri)
+    public GameObject PlaySound(AudioClip sound, Vector3 pos = default(Vector3), float pit = 1.0f, float vol = 1.0f, bool loop = false, GameObject parentObj = null, int pri = 128)
     { 
         if (m_SaveData.option_soundON == false || sound == null) return null;
         if (m_SaveData.option_soundVol <= 0.0f) return null;
@@ -2152,13 +2152,13 @@ public class GameScript : MonoBehaviour
     }
 
     // Check if we own a 'normal' state of a building
-    public bool DoesPlayerOwnBuilding(string toolID, bool requiredNormalState)
+    public bool DoesPlayerOwnBuilding(string toolID, bool requiredNormalState = false)
     {        
         foreach (SaveData.MiniBuildInfo mbi in m_SaveData.m_mapList)
         {
             if (toolID == mbi.toolID)
             {
-                if (requiredNormalState == false || mbi.state == (int)MapTool.BuildingState.Normal)
+                if (requiredNormalState == false || mbi.state == (int)GridMapObject.buildingState.normal)
                 {
                     return true;
                 }

@@ -29,7 +29,7 @@ public class GarraRo : MonoBehaviour {
   void Start () {
     Village = FindObjectOfType(typeof(VillageScript)) as VillageScript;
     
-    Village.changeVillageState(VillageScript.villageStates.MakingFunAD);
+    Village.changeVillageState(VillageScript.villageStates.LanriTraAD);
     Village.ShowTutorialScreens2(false);
   }
   

@@ -99,7 +99,7 @@ public class SubCategory {
 	/// The field is found by name through reflection, so it must be public; unparsable values set
 	/// the field's default rather than leaving it unchanged.
 	/// </summary>
-	public void Assign(string toolProperty, object dataObject, string gameAlias) { //if gameAlias is null we will strip toolProperty of spaces
+	public void Assign(string toolProperty, object dataObject, string gameAlias = null) { //if gameAlias is null we will strip toolProperty of spaces
 		string fieldName = toolProperty;
 		if (string.IsNullOrEmpty(gameAlias))
 			fieldName = toolProperty.Replace(" ", string.Empty);

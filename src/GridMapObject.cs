@@ -892,7 +892,7 @@ public class GridMapObject : MonoBehaviour
         if (toolBuildingID == "37b7b775-03d7-4fbe-9128-53f13e78b749")
         {
             QuestStatus.status curQ = gs.GetQuestStatus("9c18738c-c205-487b-94f4-260330f92aa1");
-            ok = (curQ >= QuestStatus.status.active);
+            ok = (curQ >= QuestStatus.status.Started);
             // The quest giver is spawned only if no villageNPC exists among the building's
             // children, so repeated calls do not duplicate it.
             if (!this.GetComponentInChildren<villageNPC>())

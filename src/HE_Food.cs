@@ -65,7 +65,7 @@ public class HE_Food : MonoBehaviour {
 				m_GameLogic.OnMakeError();
 				Instantiate(m_Effect_Splat_Prefab, transform.position, Quaternion.LookRotation(Vector3.up));
 			}
-			else if(other.name != "TouchCollision" && !other.name.ContainsNoCase("wall"))
+			else if(other.name != "TouchCollision" && !GameUtil.ContainsNoCase(other.name, "wall"))
 				return;
 			
 			// Any other matching trigger only serves the customer if its parent holds an

@@ -283,7 +283,7 @@ public class MiniGameShared
 		for(int i =0 ; i < guiPositions.m_Positions.Length; i++)
 		{
 			string text = string.Empty;
-			if(guiPositions.m_Positions[i].type == GUITypes.LABEL)
+			if(guiPositions.m_Positions[i].type == GameUtil.ControlType.Label)
 				text = L(prefix+"_HowToPlay_"+guiPositions.m_Positions[i].text);
 
 			GameUtil.DrawControl(i, text);

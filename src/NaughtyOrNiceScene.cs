@@ -482,12 +482,8 @@ public class NaughtyOrNiceScene : MiniGameBase
     }
 
  
-    void Start()
+    void ApplyDifficultyTweaks()
     {
-        IntroModeActive = true;
-        m_GameScript = (GameScript)FindObjectOfType(typeof(GameScript));
-        useGUILayout = false;
-        gameOver = false;
 		float[] globalCoolDownSecMinMax;
         globalCoolDownSecMinMax =tweak_EasyGlobalCoolDownSecMinMax;
 		
@@ -517,6 +513,14 @@ public class NaughtyOrNiceScene : MiniGameBase
         // Random global delay between drops, at 1/100 s steps. Next(min, max) excludes max, and
         // with min equal to max it returns min, so { 1, 1 } always gives 1 s.
         pipeGlobalCoolDownTimer = _r.Next ((int)(globalCoolDownSecMinMax [0] * 100), (int)(globalCoolDownSecMinMax [1] * 100)) / 100f;
+    }
+
+    void Start()
+    {
+        IntroModeActive = true;
+        m_GameScript = (GameScript)FindObjectOfType(typeof(GameScript));
+        useGUILayout = false;
+        gameOver = false;
         localized.PlayButtonPlay = L("General_Play");
         localized.PlayButtonPractice = L("General_Practice");
         localized.UseStarsButtonText = L("Minigame_UseStarButton");
@@ -821,6 +825,7 @@ public class NaughtyOrNiceScene : MiniGameBase
         // Maps the chosen menu index 0/1/2 to Easy, Medium and Hard; any other index falls to
         // Hard.
         m_CurrentDifficulty = (idx == 0) ? MiniGameShared.Difficulty.Easy : ((idx==1) ? MiniGameShared.Difficulty.Medium : MiniGameShared.Difficulty.Hard);
+        ApplyDifficultyTweaks();
         // numGoodToyMissed and gameOver are not reset here.
         numGoodToyInTheBag = 0;
         numBadToyInTheBag = 0;

@@ -962,7 +962,7 @@ public class StoreMenu : MonoBehaviour
 			{
 				StoreItem item = m_ItemsList[m_SelectedItemIdx];
 				
-				if(result == PopupDialog.Result.YES)
+				if(result == PopupDialog.Result.Yes)
 				{
 					SubCategory tool = GenericEditor.GetSingleItem("Group_Items:Display Name:" + item.Name);
 					

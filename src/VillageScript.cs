@@ -2398,7 +2398,7 @@ public class VillageScript : MonoBehaviour
 					{
 						if( !string.IsNullOrEmpty( gmo.toyToolID ) && gmo.toyToolID == toolID)
 						{
-							if( gmo.state >= GridMapObject.buildingState.toy_waiting_for_worker && gmo.state < GridMapObject.buildingState.toy_Take_a_Bow )
+							if( gmo.state >= GridMapObject.buildingState.toy_waiting_for_worker && gmo.state < GridMapObject.buildingState.toy_completed )
 							{
 								msg = L("TUTORIAL_Building_Toy");
 								which = 4;
@@ -3296,7 +3296,7 @@ public class VillageScript : MonoBehaviour
 				}
 			}
 			
-			if(menuRt.state == menuRight.menuState.none)
+			if(menuRt.state == menuRight.menuState.menuOff)
 			{
 
 				scl = 0.7f;
@@ -4042,7 +4042,7 @@ public class VillageScript : MonoBehaviour
 			
 			break;
 		case PopupStateEnum.ConfirmSell:
-			if(result == PopupDialog.Result.Ok)
+			if(result == PopupDialog.Result.Yes)
 			{     
 				SubCategory item = GenericEditor.GetSingleItem("Group_Items:Prefab:" + ( placing_info as UnityEngine.Object ).name.Replace("(Clone)",string.Empty));
 
