@@ -1,6 +1,6 @@
 // The start: blank placeholder art and the GUI layouts (GUIPositions) that Unity's prefabs would carry.
 using System;
-using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -24,7 +24,7 @@ namespace Host
             return c;
         }
 
-        /// <summary>Gives every unset art field of a component (textures, clips, fonts, styles, skins) a blank placeholder,
+        /// <summary>Gives every unset list field an empty list, as Unity's serializer does, and every unset art field of a component (textures, clips, fonts, styles, skins) a blank placeholder,
         /// as the prefab's assigned assets would be; arrays of them get the given length.</summary>
         public static void Fill(Component c, int arrayLength = 8)
         {
@@ -43,6 +43,8 @@ namespace Host
                         for (int i = 0; i < arrayLength; i++) a.SetValue(Make(et, f.Name + i), i);
                         f.SetValue(c, a);
                     }
+                    else if (v == null && ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+                        f.SetValue(c, Activator.CreateInstance(ft));
                     else if (v == null || (v is UnityEngine.Object o && !o))
                     {
                         var made = Make(ft, f.Name);

@@ -24,7 +24,7 @@ namespace Host
                 else script = args[i];
             }
             Engine.Output += Console.WriteLine;
-            var game = new Game(data, server);
+            var game = new Game(data, server ? 8080 : -1);
             TextReader input = script != null ? new StreamReader(script) : Console.In;
             string line;
             while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
@@ -48,18 +48,21 @@ namespace Host
     {
         GameServerStandIn.GameServer server;
 
-        public Game(string dataPath, bool startServer)
+        /// <summary>Starts the game with its save in dataPath, and the server stand-in on serverPort (0: a free port,
+        /// -1: none; the game then points at port 8080 as its localhost_URL says).</summary>
+        public Game(string dataPath, int serverPort)
         {
             Engine.Reset();
+            GLOBAL.GAMESCRIPT = GLOBAL.METRIC = false;
             Engine.PersistentDataPath = dataPath;
             Directory.CreateDirectory(dataPath);
-            Scenes.Register();
-            if (startServer)
+            if (serverPort >= 0)
             {
-                var uri = new Uri(Scenes.ServerUrl);
-                server = new GameServerStandIn.GameServer(uri.Port, uri.AbsolutePath);
+                server = new GameServerStandIn.GameServer(serverPort, GameServerStandIn.GameServer.DefaultPath);
                 server.Start();
+                Scenes.ServerUrl = "http://localhost:" + server.Port + GameServerStandIn.GameServer.DefaultPath;
             }
+            Scenes.Register();
             Engine.LoadScene(0);
             Application.LoadLevelAsync(1);
             Engine.Step();

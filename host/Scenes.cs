@@ -48,12 +48,8 @@ namespace Host
             gs.m_Levelup_Prefab = LevelUpPrefab();
             gs.m_Popup_Prefab = Engine.Prefab("Popup");
             gs.TutorialPrefab = TutorialPrefab();
-            var metrics = new GameObject("Metrics");
-            metrics.AddComponent<Metrics>();
-            metrics.transform.parent = go.transform;
-            var ads = new GameObject("AATKitController");
-            ads.AddComponent<AATKitController>();
-            ads.transform.parent = go.transform;
+            Child(go, "Metrics").AddComponent<Metrics>().URL = ServerUrl;
+            Child(go, "AATKitController").AddComponent<AATKitController>();
             return go;
         }
 
@@ -76,7 +72,7 @@ namespace Host
             var go = Engine.Prefab("MFAPI");
             var api = go.AddComponent<MFAPI>();
             api.serverToUse = MFAPI.serverType.localhost;
-            api.localhost_URL = ServerUrl;
+            api.localhost_URL = api.url = ServerUrl;
             return go;
         }
 

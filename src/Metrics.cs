@@ -15,6 +15,7 @@ public class Metrics : MonoBehaviour
     public int Maximum_Dates_To_Buffer = 3; // The maximum number of snapshots the user will use up on the device to store unsent messages.
     public int Connection_Attempts_Before_Fail = 10; // The maximum number of times it will try to make a connection before aborting.	
     public string Debugstring = string.Empty;
+    public string URL = "http://api.metrics.example:8080/santaapi/api/json/v2"; // Where the events are posted.
 
     private bool UNABLE_TO_CONNECT = false;
 
@@ -271,7 +272,6 @@ public class Metrics : MonoBehaviour
     public IEnumerator send(string value, string timestamp, bool buffered)
     {
         string jsonString = "{\"_t\":\"mfmessage\",\"header\":{\"_t\":\"mfheader\"},\"body\":{\"_t\":\"postEvent\",\"event\":{\"uuid\":\"" + SystemInfo.deviceUniqueIdentifier.ToString() + "\",\"value\":\"" + value + "\",\"sendtime\":\"" + timestamp + "\"}}}";
-        string URL = "http://api.metrics.example:8080/santaapi/api/json/v2";
         WWWForm form = new WWWForm();
         form.AddField("json", jsonString);
         WWW www = new WWW(URL, form);

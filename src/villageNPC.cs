@@ -38,7 +38,7 @@ public class villageNPC : MonoBehaviour
     [HideInInspector] public bool panic = false;
     [HideInInspector] public int targetIgnoreBID = -2;     //building id whose cells may be walked for this path
     [HideInInspector] public MyState nextState = MyState.idle;
-    [HideInInspector] public MyState state = MyState.idle;
+    MyState state = MyState.idle;
 
     const string SANTA_ID = "03aee4dd-47c9-431c-89e7-87c227c296be";
     const string LIST_ID = "f29c20b8-9817-4824-aa59-98eb6496230c";
@@ -52,6 +52,7 @@ public class villageNPC : MonoBehaviour
     float idleTimer = 0;
     bool gridAllocated = false;
     Vector3 allocatedPos;
+    Vector3 home;               //elves and grumpkins stroll around where they came in
 
     void Awake()
     {
@@ -77,6 +78,7 @@ public class villageNPC : MonoBehaviour
             Debug.Log("ERROR, villageNPC couldnt find VillageScript");
             return;
         }
+        home = transform.position;
         // A character keeps the cell it stands on, so nothing is built over it, unless a building
         // or a locked area already holds that cell.
         if (!type_elf && !type_grumpkin && village.readNodeBid(village.getSnapPos(transform.position)) < 0
@@ -233,7 +235,7 @@ public class villageNPC : MonoBehaviour
     void Wander()
     {
         float r = panic ? 8.0f : 5.0f;
-        Vector3 p = transform.position + new Vector3(UnityEngine.Random.Range(-r, r), 0, UnityEngine.Random.Range(-r, r));
+        Vector3 p = home + new Vector3(UnityEngine.Random.Range(-r, r), 0, UnityEngine.Random.Range(-r, r));
         if (!village.GridMap_checkWalk(p))
         {
             idleTimer = 0.5f;

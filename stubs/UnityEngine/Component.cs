@@ -81,7 +81,7 @@ namespace UnityEngine
         {
             if (!go.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
             return Coroutine.Start(this, routine);

@@ -21,11 +21,11 @@ namespace UnityEngine
             Write("[error] ", message, "", LogType.Error);
         }
 
-        // A script exception, as Unity logs it: "Type: message" and the stack trace.
+        // A script exception, as Unity logs it: "Type: message" and the stack trace, printed as an error.
         internal static void LogException(Exception e)
         {
             string condition = e.GetType().Name + ": " + e.Message;
-            Engine.Print("[exception] " + condition + "\n" + e.StackTrace);
+            Engine.Print("[error] " + condition + "\n" + e.StackTrace);
             Application.RaiseLog(condition, e.StackTrace ?? "", LogType.Exception);
         }
 

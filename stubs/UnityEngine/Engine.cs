@@ -111,7 +111,6 @@ namespace UnityEngine.Hosting
                 foreach (var r in loadRequests)
                     r.op.isDone = true;
                 loadRequests.Clear();
-                ProcessDestroys();
             }
             GuiPass();
             time += FrameTime;
@@ -123,7 +122,7 @@ namespace UnityEngine.Hosting
             GUI.BeginFrame();
             var withGui = Live<MonoBehaviour>().Where(mb => FindMethod(mb.GetType(), "OnGUI") != null).OrderBy(mb => mb.guiDepth).ToList();
             foreach (MonoBehaviour mb in withGui)
-                if (IsLive(mb))
+                if (mb.started && IsLive(mb))
                 {
                     GUI.BeginBehaviour();
                     Call(mb, "OnGUI");
@@ -177,7 +176,8 @@ namespace UnityEngine.Hosting
             GUI.Reset();
         }
 
-        // Destroys everything but DontDestroyOnLoad objects, builds the scene, wakes it, then OnLevelWasLoaded.
+        // Destroys everything but DontDestroyOnLoad objects, builds the scene, wakes it, then OnLevelWasLoaded;
+        // objects destroyed meanwhile (e.g. in Awake) go at once, so they never Start.
         static void LoadNow(int index)
         {
             if (!scenes.TryGetValue(index, out var scene))
@@ -208,6 +208,7 @@ namespace UnityEngine.Hosting
                 if (go.transform.parent == null)
                     go.Sync();
             Broadcast("OnLevelWasLoaded", index);
+            ProcessDestroys();
         }
 
         static void ProcessDestroys()

@@ -135,9 +135,7 @@ namespace UnityEngine
                 throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.go;
             if (source == null)
-            {
                 return original.ShallowCopy(original.name + "(Clone)");
-            }
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             GameObject clone = CreateClones(source, map);
             foreach (var pair in map)

@@ -45,30 +45,28 @@ namespace UnityEngine
             get
             {
                 Quaternion q = Normalized(this);
-                float m12 = 2f * (q.y * q.z - q.w * q.x);
-                float ex, ey, ez;
-                if (Math.Abs(m12) < 0.99999f)
+                double x = q.x, y = q.y, z = q.z, w = q.w;
+                double m02 = 2.0 * (x * z + w * y), m22 = 1.0 - 2.0 * (x * x + y * y), m12 = 2.0 * (y * z - w * x);
+                double cx = Math.Sqrt(m02 * m02 + m22 * m22), ey, ez;
+                double ex = Math.Atan2(-m12, cx);
+                if (cx > 5e-4)   // below this the float input cannot tell y from z apart
                 {
-                    ex = (float)Math.Asin(-m12);
-                    ey = (float)Math.Atan2(2f * (q.x * q.z + q.w * q.y), 1f - 2f * (q.x * q.x + q.y * q.y));
-                    ez = (float)Math.Atan2(2f * (q.x * q.y + q.w * q.z), 1f - 2f * (q.x * q.x + q.z * q.z));
+                    ey = Math.Atan2(m02, m22);
+                    ez = Math.Atan2(2.0 * (x * y + w * z), 1.0 - 2.0 * (x * x + z * z));
                 }
                 else
                 {
                     // Looking straight up or down: z is folded into y.
-                    ex = m12 < 0f ? PI2 : -PI2;
-                    ey = (float)Math.Atan2(-2f * (q.x * q.z - q.w * q.y), 1f - 2f * (q.y * q.y + q.z * q.z));
-                    ez = 0f;
+                    ey = Math.Atan2(-2.0 * (x * z - w * y), 1.0 - 2.0 * (y * y + z * z));
+                    ez = 0.0;
                 }
-                return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
+                return new Vector3(Wrap((float)(ex * 180.0 / Math.PI)), Wrap((float)(ey * 180.0 / Math.PI)), Wrap((float)(ez * 180.0 / Math.PI)));
             }
             set
             {
                 this = Euler(value);
             }
         }
-
-        const float PI2 = Mathf.PI / 2f;
 
         static float Wrap(float a)
         {
@@ -179,7 +177,7 @@ namespace UnityEngine
             return v + t * q.w + Vector3.Cross(u, t);
         }
 
-        // Same rotation (q and -q included), as Unity compares.
+        // Dot product close to 1, as Unity compares (so q and -q differ).
         public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 0.999999f; }
         public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
 
