@@ -78,9 +78,9 @@ namespace Host
             for (int i = 0; i < names.Length; i++)
             {
                 var p = new GUIPosition();
-                p.text = names[i];
-                p.style = string.Empty;
                 p.type = Kind(names[i]);
+                p.text = p.type == GameUtil.ControlType.TextField || p.type == GameUtil.ControlType.PasswordTextField ? string.Empty : names[i]; // fields start empty
+                p.style = string.Empty;
                 p.x = 20 + (i / 12) * 330;
                 p.y = 20 + (i % 12) * 60;
                 p.width = 300;

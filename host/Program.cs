@@ -119,7 +119,7 @@ namespace Host
             string cmd = sp < 0 ? line : line.Substring(0, sp);
             string rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
             var m = Quoted.Match(rest);
-            float[] n = m.Success ? new float[0] : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+            float[] n = m.Success || cmd == "key" ? new float[0] : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             switch (cmd)
             {

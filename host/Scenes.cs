@@ -81,15 +81,32 @@ namespace Host
         {
             var go = new GameObject("MainMenuAssets");
             var mm = go.AddComponent<MainMenuAssets>();
-            mm.OptionsSkin = new GUISkin { name = "OptionsSkin" };
+            mm.OptionsSkin = Skin("OptionsSkin", "Slider CheckBox", "Slider CheckBox2");
             mm.OptionsControls = Art.Layout(Nested(typeof(GameScript), "OptionsControlIDs"), "OptionsControls");
+            // The options page as one column of wide rows (Music and Sound labelled): renderOptions puts the on/off box 150 px into the Music and
+            // Sound rows and the slider over their right 60 %, and draws the rows 120 px below their place (Back 25 px up).
+            var opt = mm.OptionsControls.GetComponent<GUIPositions>().m_Positions;
+            string[] rows = { "Music", "Sound", "ClearVillage2", "Account", "Save", "Restore" };
+            foreach (var p in opt)
+            {
+                int row = Array.IndexOf(rows, p.Name);
+                if (row >= 0) { p.x = 262; p.y = 100 + row * 70; p.width = 500; }
+                if (row == 0 || row == 1) p.type = GameUtil.ControlType.Label;
+                if (p.Name == "BackButton") { p.x = 20; p.y = 700; }
+            }
             var help = Engine.Prefab("HowToPlayMenu");
             var h = help.AddComponent<HowToPlayMenu>();
             h.m_GUIControlsPrefab = Art.Layout(Nested(typeof(HowToPlayMenu), "controls"), "HowToPlayControls");
-            h.GUISkin = new GUISkin { name = "HowToPlaySkin" };
+            h.GUISkin = Skin("HowToPlaySkin", "Normal", "Bold");
             h.TextColor = Color.white;
             h.BorderSpacing = new float[] { 40, 40, 120, 40 };
             mm.HowToPlayMenu = help;
+        }
+
+        /// <summary>A skin with the named custom styles its page asks for.</summary>
+        static GUISkin Skin(string name, params string[] styles)
+        {
+            return new GUISkin { name = name, customStyles = Array.ConvertAll(styles, n => new GUIStyle { name = n }) };
         }
 
         /// <summary>Scenes 8 and "ComicScreens": story pages whose script the source lacks; a blank page that goes on to

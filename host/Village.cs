@@ -21,7 +21,7 @@ namespace Host
         {
             var go = Engine.Prefab(prefab);
             go.tag = "mapObj";
-            go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshRenderer>().material = new Material();
             var box = go.AddComponent<BoxCollider>();
             box.size = new Vector3(width, Math.Max(height, 1), length);
             box.center = new Vector3(0, box.size.y / 2, 0);
@@ -106,6 +106,29 @@ namespace Host
                 Engine.RegisterResource("Tutorial Popups/" + popup, TutorialLayout(popup));
         }
 
+        /// <summary>The store: tabs along the top, the item carousel centred at (512, 375) in the drag band y 300..500
+        /// (an item 150 px square with its cost and notice below it), the selected tab, frame and star-cost images.</summary>
+        static GameObject StoreLayout()
+        {
+            var layout = Art.Layout(Nested(typeof(StoreMenu), "Controls"), "StoreControls");
+            foreach (var p in layout.GetComponent<GUIPositions>().m_Positions)
+            {
+                int tab = Array.IndexOf(new[] { "TabHouse", "TabTree", "TabStar" }, p.Name);
+                if (tab >= 0) { p.x = 360 + tab * 110; p.y = 20; p.width = 100; p.images = new[] { Art.Texture(p.Name + "On") }; }
+                if (!p.Name.StartsWith("StoreItem") && p.Name != "LevelRequired") continue;
+                p.x = 437; p.y = 300; p.width = p.height = 150; p.scaleCentered = true;
+                if (p.Name == "StoreItem") p.images = new[] { Art.Texture("StoreItemSelected") };
+                if (p.Name == "StoreItemCost") { p.image = Art.Texture("iconBell"); p.images = new[] { Art.Texture("iconStar") }; }
+                if (p.Name == "StoreItemCost" || p.Name == "StoreItemText" || p.Name == "LevelRequired")
+                {
+                    p.type = GameUtil.ControlType.Label;
+                    p.y = p.Name == "LevelRequired" ? 490 : 455;
+                    p.height = 30;
+                }
+            }
+            return layout;
+        }
+
         static GameObject TutorialLayout(string name)
         {
             return Art.Layout(Nested(typeof(TutorialDialog), "Controls"), name);
@@ -120,14 +143,14 @@ namespace Host
             var grumpkin = Character("grumpkin", "", false, true);
             grumpkin.tag = "grumpkin";
             var construction = Engine.Prefab("construction");
-            construction.AddComponent<MeshRenderer>();
+            construction.AddComponent<MeshRenderer>().material = new Material();
             construction.AddComponent<GridMapObject>().BuildingStoreInfo = new StoreItem();
             var grid = Engine.Prefab("grid");
-            grid.AddComponent<MeshRenderer>();
+            grid.AddComponent<MeshRenderer>().material = new Material();
             var store = Engine.Prefab("StoreMenu");
             var storeMenu = store.AddComponent<StoreMenu>();
-            storeMenu.m_GUIPositionsPrefab_large = storeMenu.m_GUIPositionsPrefab_small =
-                Art.Layout(Nested(typeof(StoreMenu), "Controls"), "StoreControls");
+            storeMenu.m_GUIPositionsPrefab_large = storeMenu.m_GUIPositionsPrefab_small = StoreLayout();
+            storeMenu.m_DragStartRect = new Rect(0, 300, 0, 200);
             storeMenu.m_GUISkin = new GUISkin { name = "StoreSkin" };
             storeMenu.TutorialControls = tutorialControls;
             Art.Fill(storeMenu, 3);

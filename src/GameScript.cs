@@ -2073,7 +2073,7 @@ public class GameScript : MonoBehaviour
         if (m_SaveData.option_soundON == false ) return;
         if (m_SaveData.option_soundVol <= 0) return;
 
-        audioMenu.PlayOneShot(clip, m_SaveData.option_musicVol);
+        audioMenu.PlayOneShot(clip, m_SaveData.option_soundVol);
     }
 
     

@@ -232,7 +232,7 @@ public class HE_GameLogic : MiniGameBase
 		m_GameOver = true;
 		
 		// This ID and game name are passed to Check_Victory and the results menu.
-		m_minigameID = "7b2384a7-e387-4082-b1f3-ec6edf8f1da3";
+		m_minigameID = "5c0c0a11-3e2b-4c1a-9d7e-0c0c0c4a05e5";
 		m_gameType = GameScript.minigames.CocoChaos;
 		m_score = GetScore();
 		m_GameName = "Coco Chaos";

@@ -42,8 +42,7 @@ public class HowToPlayMenu : MonoBehaviour {
 		
 		var text = L("HowToPlay_Text");
 		// Each line starting with ">" or "<" begins its own bold block, while consecutive plain
-		// lines merge into one normal block ending in newlines. Text before the first marker goes
-		// into an object never added to AllText, so it is not shown.
+		// lines merge into one normal block ending in newlines.
 		var paras = text.Split('\n');
 		var formattedNormal = new FormattedText();
 		formattedNormal.Style = "Normal";
@@ -63,7 +62,7 @@ public class HowToPlayMenu : MonoBehaviour {
 				finalText = item.Substring(1);
 				newLine = string.Empty;
 			} else {
-				if (formattedNormal.Style != "Normal") {
+				if (formattedNormal.Style != "Normal" || AllText.Count == 0) {
 					formattedNormal = new FormattedText();
 					AllText.Add(formattedNormal);
 					formattedNormal.Style = "Normal";

@@ -54,9 +54,8 @@ public class MiniGameResultsMenu : MonoBehaviour
 		if(m_Background)
 			GUI.DrawTexture(box, m_Background);
 		
-		GUI.Box(box, m_GameName, "box");
-		
 		float x = box.x + 40f;
+		GUI.Label(new Rect(x, box.y + 15f, 320f, 30f), m_GameName);
 		GUI.Label(new Rect(x, box.y + 50f, 320f, 30f), L("Minigame_Difficulty_" + m_Difficulty));
 		GUI.Label(new Rect(x, box.y + 80f, 320f, 30f), L("Minigame_Results_Score") + " " + m_Score);
 		GUI.Label(new Rect(x, box.y + 110f, 320f, 30f), L("Minigame_Results_Rating") + " " + m_Rating);

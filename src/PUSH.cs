@@ -17,7 +17,7 @@ public static class PUSH  {
 	/// Set only by RUN and cleared by QUIT; every scheduling call is ignored while this is false.
 	/// </summary>
 	public static bool STARTED = false;
-	public static DateTime ReferenceTime;
+	public static DateTime ReferenceTime = new DateTime(2011, 1, 1);
 
 	public static int Last_Toy_Sent_Time;
 
@@ -138,7 +138,7 @@ public static class PUSH  {
 	
 	public static int Get_Current_Time()
 	{
-		// Seconds since ReferenceTime, truncated to int; this is 0 until RUN sets ReferenceTime.
+		// Seconds since ReferenceTime, truncated to int.
 		int time = (int) (DateTime.Now - ReferenceTime).TotalSeconds;
 		return time;
 	}
@@ -151,8 +151,7 @@ public static class PUSH  {
 	
 	public static void RUN (  )
 	{
-		// Must run before any Get_Current_Time call, since saved fire times are relative to this
-		// reference.
+		// Saved fire times are relative to this reference.
 		ReferenceTime = DateTime.Parse ("2011-01-01T00:00:00");
 		
 		// STARTED is still false here on first start, so this returns without effect.

@@ -1629,7 +1629,7 @@ public class VillageScript : MonoBehaviour
 
 	public bool GridMap_checkLocked(Vector3 pos, int ignoreLock)
 	{
-		int unlockBit = 1 ^ ignoreLock;
+		int unlockBit = 1 << ignoreLock;
 
 		pos = getSnapPos(pos);
 				
@@ -1793,7 +1793,7 @@ public class VillageScript : MonoBehaviour
 				bool b = gmObj.roadpath;
 				
 				//  range check map
-				if(pivotX < 0 || pivotX > 119 || pivotZ < 0 || pivotZ > 119)
+				if(cc < 0 || cc > 119 || rr < 0 || rr > 119)
 					continue;
 
 				if(setItTo)
@@ -2054,7 +2054,7 @@ public class VillageScript : MonoBehaviour
 				placing_info = hitgo.GetComponent(typeof(GridMapObject)) as GridMapObject;
 				if(placing_info == null)
 				{
-                    GameObject par = hitgo.transform.parent.gameObject;
+                    GameObject par = hitgo.transform.parent ? hitgo.transform.parent.gameObject : null;
                     if(par == null )
                     {
                         return;
@@ -3340,6 +3340,7 @@ public class VillageScript : MonoBehaviour
             if(placing == null)
             {
                 changeVillageState(villageStates.playing);
+                break;
             }
 			
 			Vector3 pPos = placing.transform.position;

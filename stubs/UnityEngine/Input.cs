@@ -207,12 +207,6 @@ namespace UnityEngine
             return button == 0 && Finger0(out t) && t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled;
         }
 
-        public static bool GetMouseButtonUp(int button)
-        {
-            Touch t;
-            return button == 0 && Finger0(out t) && t.phase == TouchPhase.Ended;
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
             return key != KeyCode.None && current.key == key;

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Matrix4x4, the 4x4 transform matrix (mRowColumn fields, column vectors).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -37,8 +36,6 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
         public static Matrix4x4 identity
         {
             get
@@ -71,11 +68,6 @@ namespace UnityEngine
         public static Matrix4x4 Scale(Vector3 v)
         {
             return TRS(Vector3.zero, Quaternion.identity, v);
-        }
-
-        public static Matrix4x4 Rotate(Quaternion q)
-        {
-            return TRS(Vector3.zero, q, Vector3.one);
         }
 
         // General inverse by cofactors; zero when the matrix cannot be inverted.
@@ -171,37 +163,6 @@ namespace UnityEngine
                 }
             }
             return m;
-        }
-
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b)
-        {
-            for (int i = 0; i < 16; i++)
-            {
-                if (a[i / 4, i % 4] != b[i / 4, i % 4])
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) { return !(a == b); }
-
-        public override bool Equals(object other)
-        {
-            return other is Matrix4x4 && this == (Matrix4x4)other;
-        }
-
-        public override int GetHashCode()
-        {
-            return m00.GetHashCode() ^ m11.GetHashCode() << 2 ^ m03.GetHashCode() >> 2 ^ m13.GetHashCode();
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture,
-                "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n{4:F5}\t{5:F5}\t{6:F5}\t{7:F5}\n{8:F5}\t{9:F5}\t{10:F5}\t{11:F5}\n{12:F5}\t{13:F5}\t{14:F5}\t{15:F5}\n",
-                m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33);
         }
     }
 }

@@ -103,24 +103,6 @@ namespace UnityEngine
             return LookRotation(forward, Vector3.up);
         }
 
-        // The shortest rotation that turns direction from into direction to.
-        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-        {
-            Vector3 a = from.normalized, b = to.normalized;
-            float d = Vector3.Dot(a, b);
-            if (d < -0.999999f)
-            {
-                Vector3 axis = Vector3.Cross(Vector3.right, a);
-                if (axis.sqrMagnitude < 1e-6f)
-                {
-                    axis = Vector3.Cross(Vector3.up, a);
-                }
-                return AngleAxis(180f, axis);
-            }
-            Vector3 c = Vector3.Cross(a, b);
-            return Normalized(new Quaternion(c.x, c.y, c.z, 1f + d));
-        }
-
         // Rotation from the images of the x, y and z axes (the columns of its matrix).
         internal static Quaternion FromAxes(Vector3 xa, Vector3 ya, Vector3 za)
         {
