@@ -119,7 +119,7 @@ namespace Host
             string cmd = sp < 0 ? line : line.Substring(0, sp);
             string rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
             var m = Quoted.Match(rest);
-            float[] n = m.Success || cmd == "key" ? new float[0] : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
+            float[] n = m.Success || cmd == "key" || cmd == "page" ? new float[0] : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries)
                 .Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             switch (cmd)
             {
@@ -143,6 +143,11 @@ namespace Host
                     break;
                 case "key":
                     Input.InjectKey((KeyCode)Enum.Parse(typeof(KeyCode), rest, true));
+                    Settle();
+                    break;
+                case "page": // the web page calling the MFAPI object (SendMessage), as a browser build's page does
+                    var pm = Regex.Match(rest, "^(\\w+)(?: \"(.*)\")?$");
+                    GameObject.Find("MFAPI").SendMessage(pm.Groups[1].Value, pm.Groups[2].Success ? pm.Groups[2].Value : null);
                     Settle();
                     break;
                 case "screen":

@@ -140,8 +140,7 @@ namespace Host
             var tutorialControls = new GameObject[5];
             for (int i = 0; i < tutorialControls.Length; i++)
                 tutorialControls[i] = TutorialLayout("Tutorial Controls " + i);
-            var grumpkin = Character("grumpkin", "", false, true);
-            grumpkin.tag = "grumpkin";
+            var grumpkin = Character("grumpkin", "", false, true);   // tagged "npc": a tap reaches its OnTapMe
             var construction = Engine.Prefab("construction");
             construction.AddComponent<MeshRenderer>().material = new Material();
             construction.AddComponent<GridMapObject>().BuildingStoreInfo = new StoreItem();
@@ -151,6 +150,8 @@ namespace Host
             var storeMenu = store.AddComponent<StoreMenu>();
             storeMenu.m_GUIPositionsPrefab_large = storeMenu.m_GUIPositionsPrefab_small = StoreLayout();
             storeMenu.m_DragStartRect = new Rect(0, 300, 0, 200);
+            storeMenu.m_MoveScale = 1;       // a swipe across the screen turns the carousel about two items
+            storeMenu.m_Deceleration = 100;
             storeMenu.m_GUISkin = new GUISkin { name = "StoreSkin" };
             storeMenu.TutorialControls = tutorialControls;
             Art.Fill(storeMenu, 3);
@@ -180,7 +181,7 @@ namespace Host
                 ground.size = new Vector3(120, 1, 120);
                 ground.center = new Vector3(0, -0.5f, 0);
 
-                new GameObject("grumpkin_cave").transform.position = new Vector3(-30, 0, 30);
+                new GameObject("grumpkin_cave").transform.position = new Vector3(-16, 0, 16);
                 var empty = new GameObject("TheEmptyVillage");
                 Unlock(empty, "snowbank", 1, new Vector3(28, 0, 0));
                 Unlock(empty, "river", 2, new Vector3(-22, 0, 0));

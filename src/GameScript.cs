@@ -635,6 +635,7 @@ public class GameScript : MonoBehaviour
     {
         timerTouchDelay = 0.21f;    // delay point for new touches
         touchTap = false;
+        touchTapUp = false;
         touchDrag = false;
         touchScale = false;
         touchRot = false;

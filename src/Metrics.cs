@@ -138,6 +138,7 @@ public class Metrics : MonoBehaviour
                 }
             }
 
+            if (UNABLE_TO_CONNECT) yield break; // kept, with its sent count, for the next try
             // The first entry is dropped from both lists together to keep them parallel.
             string[] temp_dates_to_buffer_count = new string[dates_to_buffer_count.Length - 1];
             for (int j = 0; j < dates_to_buffer_count.Length - 1; j++)
@@ -179,7 +180,7 @@ public class Metrics : MonoBehaviour
 
         while (Messages_to_Delete > 0)
         {
-            temp_index = unsent_out.IndexOf('/', temp_index);
+            temp_index = unsent_out.IndexOf('/', temp_index) + 1;
             Messages_to_Delete--;
         }
 
@@ -201,8 +202,9 @@ public class Metrics : MonoBehaviour
 
     IEnumerator Clear_Buffers()
     {
-        // The attempt counter restarts with every flush, so each call gets a fresh set of retries.
+        // The attempt counter and the failure flag restart with every flush, so each call gets a fresh set of retries.
         Connection_Attempts = 0;
+        UNABLE_TO_CONNECT = false;
 
         // Let's combine all the buffers and process them in one go.
 
@@ -234,6 +236,7 @@ public class Metrics : MonoBehaviour
         }
 
         // If we cleaned the buffer successfully, reset this variable to after the buffer has been cleared.
+        if (UNABLE_TO_CONNECT) yield break;
         sent_messages_count = 0;
         Store_Local_Data("sent_messages_count", sent_messages_count);
 
@@ -258,8 +261,8 @@ public class Metrics : MonoBehaviour
         {
             yield break;
         }
-        string value = send_data[0];
-        string timestamp = send_data[1];
+        string value = string.Join("|", send_data, 0, send_data.Length - 1);
+        string timestamp = send_data[send_data.Length - 1];
         yield return send(value, timestamp, true);
     }
 
@@ -301,8 +304,8 @@ public class Metrics : MonoBehaviour
 
     /// <summary>
     /// Messages go to "unsent_in" until Merge_Buffers sets FINISHED_WITH_BUFFER, and to
-    /// "unsent_out" after that. Once a buffer is over Max_Messages_Stored, the text before its
-    /// first '/' is cut off before appending.
+    /// "unsent_out" after that. Once a buffer is over Max_Messages_Stored, its first entry (up to and
+    /// including its first '/') is cut off before appending.
     /// </summary>
     void Store_Unsent_Message(string unsent_message)
     {
@@ -317,7 +320,7 @@ public class Metrics : MonoBehaviour
                 if (Unsent_In_Count > Max_Messages_Stored)
                 {
                     unsent_messages = Retrieve_Local_Data("unsent_out", string.Empty);
-                    unsent_messages = unsent_messages.Substring(unsent_messages.IndexOf('/'));
+                    unsent_messages = unsent_messages.Substring(unsent_messages.IndexOf('/') + 1);
                 }
                 else
                 {
@@ -335,7 +338,7 @@ public class Metrics : MonoBehaviour
             if (Unsent_In_Count > Max_Messages_Stored)
             {
                 unsent_messages = Retrieve_Local_Data("unsent_in", string.Empty);
-                unsent_messages = unsent_messages.Substring(unsent_messages.IndexOf('/'));
+                unsent_messages = unsent_messages.Substring(unsent_messages.IndexOf('/') + 1);
             }
             else
             {

@@ -204,8 +204,6 @@ public static class PUSH  {
 		
 		int currentTime = Get_Current_Time ();
 		
-		DeviceClearNotifications ();
-		
 		string NewMetricString = string.Empty;
 		int timeforEntry = 0;
 		

@@ -744,6 +744,7 @@ public class StoreMenu : MonoBehaviour
 			if(ActivePopup == null)
 			{
 				StoreItem data = tappedItem;
+				m_TappedButton = false; // used up: Update keeps it while a popup is open
 				
 				if(!m_PlayerDragging)
 				{

@@ -23,6 +23,7 @@ namespace UnityEngine
         static GUISkin s_Skin, s_DefaultSkin;
         static Vector2? s_Press;     // GUI point where the current tap was pressed
         static Rect? s_Focus;        // screen rect of the focused text field
+        static readonly HashSet<Rect> s_Armed = new HashSet<Rect>(); // controls drawn under the press (Unity's hot control)
         static bool s_Used, s_FocusTaken;
 
         public static List<GuiRecord> LastFrame = new List<GuiRecord>();
@@ -81,6 +82,7 @@ namespace UnityEngine
             if (Input.GuiReleasePoint != null)
             {
                 s_Press = null;
+                s_Armed.Clear();
                 if (!s_FocusTaken)
                     s_Focus = null;
             }
@@ -91,6 +93,7 @@ namespace UnityEngine
         {
             LastFrame = new List<GuiRecord>();
             s_Press = null;
+            s_Armed.Clear();
             s_Focus = null;
             s_Skin = s_DefaultSkin = null;
             GUIStyle.none = new GUIStyle();
@@ -143,11 +146,14 @@ namespace UnityEngine
             return g;
         }
 
-        // A tap pressed and released inside the screen rect, not yet taken by an earlier control of this pass.
+        // A tap pressed and released inside the screen rect, not yet taken by an earlier control of this pass; the
+        // control must have been drawn there when the tap was pressed.
         static bool Click(Rect? screen)
         {
             Vector2? up = Input.GuiReleasePoint;
-            if (screen == null || !enabled || s_Used || s_Press == null || up == null)
+            if (screen != null && Input.GuiPressPoint != null && screen.Value.Contains(Input.GuiPressPoint.Value))
+                s_Armed.Add(screen.Value);
+            if (screen == null || !enabled || s_Used || s_Press == null || up == null || !s_Armed.Contains(screen.Value))
                 return false;
             if (!screen.Value.Contains(s_Press.Value) || !screen.Value.Contains(up.Value))
                 return false;

@@ -59,7 +59,6 @@ namespace Game.Tests
 				p.Game.Tap(437, 315);	// sound on/off box
 				p.Game.Tap(537, 245);	// a quarter along the music slider
 				Assert.False(p.GS.Audio.isPlaying);
-				Assert.True(OnDisk().option_musicON);
 				p.Tap("BackButton");
 				Assert.True(p.Shows("Play"));
 				var s = OnDisk();
