@@ -25,6 +25,8 @@ public static class AATKitBinding
 			GameObject go = new GameObject("AATKitBinding");
 			Object.DontDestroyOnLoad(go);
 			delivery = go.AddComponent<Delivery>();
+			events.Clear(); // a new engine is a new app start: nothing of the last one is delivered
+			loaded.Clear();
 		}
 	}
 

@@ -131,7 +131,7 @@ namespace UnityEngine
                         i.at += i.repeat;
                     else
                         all.Remove(i);
-                    Engine.Call(i.owner, i.method);
+                    Engine.Message(i.owner, i.method);
                 }
             }
             all.RemoveAll(i => i.owner.destroyed);

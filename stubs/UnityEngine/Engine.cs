@@ -264,7 +264,14 @@ namespace UnityEngine.Hosting
         internal static void Broadcast(string method, object arg)
         {
             foreach (MonoBehaviour mb in Live<MonoBehaviour>())
-                Call(mb, method, arg);
+                Message(mb, method, arg);
+        }
+
+        // A message (SendMessage, Invoke, broadcast) whose method is a coroutine runs as one, as in Unity.
+        internal static void Message(MonoBehaviour mb, string method, object arg = null)
+        {
+            if (Call(mb, method, arg) is System.Collections.IEnumerator routine)
+                mb.StartCoroutine(routine);
         }
 
         internal static void SendMessageTo(GameObject go, string method, object arg)
@@ -280,7 +287,7 @@ namespace UnityEngine.Hosting
                 if (c is MonoBehaviour mb && !mb.destroyed && FindMethod(mb.GetType(), method) != null)
                 {
                     received = true;
-                    Call(mb, method, arg);
+                    Message(mb, method, arg);
                 }
             return received;
         }

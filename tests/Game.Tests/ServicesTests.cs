@@ -1,5 +1,5 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -7,91 +7,198 @@ using Xunit;
 
 namespace Game.Tests
 {
+	/// <summary>Jobs 21-23: device notifications, ads and the star shop, played through the host with the device, ad and
+	/// billing stand-ins.</summary>
 	[Collection("engine")]
 	public class ServicesTests
 	{
+		const string ElfHouse = "4adfee56-8886-462a-b914-9432ee3da3f3", Workshop = "484ff2a9-4790-4ac8-83ba-b16a484a5bf8",
+			Hangar = "ebc8adb7-eb98-4c67-94a7-b79a52e9f67c", Snowball = "37b7b775-03d7-4fbe-9128-53f13e78b749",
+			GrandTree = "e62dfed2-ff04-42ed-a385-b0b3491745e2";
+
 		static SaveData.MiniBuildInfo B(string id, float x, float z, int state)
 		{
 			return new SaveData.MiniBuildInfo { toolID = id, pos = new Vector3(x, 0, z), state = state };
 		}
 
-		static Vector2 Gui(Vector3 world)
+		/// <summary>Sir Snowball's quests (the tutorial among them) all rewarded just now, and the village map given.</summary>
+		static void Seed(Play p, params SaveData.MiniBuildInfo[] map)
 		{
+			foreach (var q in GenericEditor.GetGroup("Group_Quests:Quest Giver:97647444-67f6-4055-b8de-fb9cfeeaa9e2"))
+				p.Save.m_QuestStatusList.Add(new QuestStatus { QuestID = q.UniqueID, Status = QuestStatus.status.Rewarded,
+					Repeatable = true, LastCompletionTime = DateTime.Now.ToString() });
+			if (map.Length > 0)
+				p.Save.m_mapList = map.ToList();
+		}
+
+		static void TapAt(Play p, Vector3 world)
+		{
+			if (p.Shows("buttonExit")) p.Tap("buttonExit");
+			p.Wait(1);
 			var s = Camera.main.WorldToScreenPoint(world);
-			return new Vector2(s.x, Screen.height - s.y);
+			p.Game.Tap(s.x, Screen.height - s.y);
+			p.Wait(1);
+		}
+
+		static string[] Notes { get { return AndroidNotifications.Scheduled.Select(n => n.Key).ToArray(); } }
+
+		/// <summary>A drag on the spot, as a finger rests on the store's selected item.</summary>
+		static void PickStoreItem(Play p)
+		{
+			p.Run("drag 512 375 512 375");
+			p.Wait(0.5f);
+		}
+
+		static void ClearVillage(Play p)
+		{
+			p.Run("key Escape");
+			p.Wait(3);
+			p.Tap("Options");
+			p.Tap("ClearVillage2");
+			p.Tap("Yes");
 		}
 
 		[Fact]
-		public void Explore21()
+		public void NotificationsForABuildAToyAMiniGameLockAndLeavingTheGame()
 		{
-			var log = new System.Text.StringBuilder();
-			Action<string> w = s => log.AppendLine(s);
-			Engine.Output += w;
-			try {
-			using (var p = new Play())
-			{
-				p.Save.m_QuestStatusList.Add(new QuestStatus { QuestID = "6a55b3b1-126f-4542-a3d1-da08ab61fd75", Status = QuestStatus.status.Rewarded });
-				p.Save.m_mapList = new System.Collections.Generic.List<SaveData.MiniBuildInfo> { B("4adfee56-8886-462a-b914-9432ee3da3f3", -8, 0, 1), B("484ff2a9-4790-4ac8-83ba-b16a484a5bf8", 8, 0, 1) };
-				p.ToVillage();
-				if (p.Shows("buttonExit")) { p.Tap("buttonExit"); p.Wait(1); }
-				log.AppendLine("=== village\n" + p.Game.Screen());
-				p.Tap("button_shop"); p.Wait(1);
-				p.Run("drag 512 375 512 375"); p.Wait(1);
-				log.AppendLine("=== placing " + p.Village.villageState + " " + (p.Village.placing ? p.Village.placing.transform.position.ToString() : "") + "\n" + p.Game.Screen());
-				p.Tap("button_accept"); p.Wait(1);
-				log.AppendLine("=== accepted " + string.Join(";", AndroidNotifications.Scheduled) + "\n" + p.Game.Screen());
-				var g = Gui(new Vector3(8, 1.5f, 0));
-				p.Game.Tap(g.x, g.y); p.Wait(1);
-				log.AppendLine("=== workshop " + p.Village.villageState + "\n" + p.Game.Screen());
-			}
-			} finally {
-			Engine.Output -= w;
-			File.WriteAllText("/tmp/svc/log21.txt", log.ToString()); }
-		}
-
-		[Fact]
-		public void Explore()
-		{
-			var log = new System.Text.StringBuilder();
-			Action<string> w = s => log.AppendLine(s);
-			Engine.Output += w;
-			try {
 			using (var p = new Play(server: true))
 			{
-				p.Wait(1);
-				foreach (var q in new[] { "b4bc0925-33c9-440b-8a72-983a65a62466", "6a55b3b1-126f-4542-a3d1-da08ab61fd75" })
-					p.Save.m_QuestStatusList.Add(new QuestStatus { QuestID = q, Status = QuestStatus.status.Rewarded });
-				p.Save.m_QuestStatusList.Add(new QuestStatus { QuestID = "afd394bb-1dd6-4ceb-8bab-5954761191c5", Status = QuestStatus.status.Rewarded, Repeatable = true, LastCompletionTime = DateTime.Now.ToString() });
-				var tree = B("e62dfed2-ff04-42ed-a385-b0b3491745e2", 0, -8, 12); tree.tappableRank = 1; tree.tappableTime = 50; tree.tappableFailure = -50;
-				var stolen = B("484ff2a9-4790-4ac8-83ba-b16a484a5bf8", 8, 0, 10); stolen.awardBells = 25; stolen.awardXP = 5;
-				var building = B("4adfee56-8886-462a-b914-9432ee3da3f3", -8, 0, 4); building.constructTime = building.timerConstruct = 30;
-				p.Save.m_mapList = new System.Collections.Generic.List<SaveData.MiniBuildInfo> { tree, stolen, building, B("a559f61e-919f-48fe-b0c1-056be2cb3102", 8, 10, 1) };
+				Seed(p, B(ElfHouse, -8, 0, 1), B(Workshop, 8, 0, 1), B(Hangar, 0, -10, 1));
 				p.ToVillage();
-				log.AppendLine("=== village\n" + p.Game.Screen());
-				foreach (var pos in new[] { new Vector3(0, 2, -8), new Vector3(8, 1.5f, 0), new Vector3(-8, 1.5f, 0) })
-				{
-					if (p.Shows("buttonExit")) { p.Tap("buttonExit"); p.Wait(1); }
-					var g = Gui(pos);
-					log.AppendLine("=== tap at " + g);
-					p.Game.Tap(g.x, g.y); p.Wait(1);
-					log.AppendLine("=== tapped " + pos + " " + p.Village.villageState + " exp " + p.Save.m_Exp + " bells " + p.Save.m_bells + "\n" + p.Game.Screen());
-					p.Tap("Watch Video"); p.Wait(1);
-					log.AppendLine("=== video " + p.Village.villageState + " exp " + p.Save.m_Exp + " bells " + p.Save.m_bells + "\n" + p.Game.Screen());
-					p.Wait(2);
-					log.AppendLine("=== state " + string.Join(",", p.Save.m_mapList.Select(m => m.toolID.Substring(0, 8) + ":" + m.state)));
-				}
-				var santa = UnityEngine.Object.FindObjectsOfType(typeof(villageNPC)).Cast<villageNPC>().FirstOrDefault(n => n.characterID.StartsWith("03aee4dd"));
-				log.AppendLine("=== santa " + santa);
-				if (p.Shows("buttonExit")) { p.Tap("buttonExit"); p.Wait(1); }
-				var sg = Gui(new Vector3(8, 2, 10)); log.AppendLine("santa at " + santa.transform.position + " gui " + sg); RaycastHit h; if (Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(sg.x, Screen.height - sg.y, 0)), out h, 300, 1 + (1 << 8))) log.AppendLine("hit " + h.transform.name + " " + h.transform.tag + " npc " + h.transform.GetComponent<GridMapObject>().myNPCscr);
-				p.Game.Tap(sg.x, sg.y); p.Wait(1);
-				log.AppendLine("=== tapped santa " + p.Village.villageState + "\n" + p.Game.Screen());
-				p.Tap("Watch Video"); p.Wait(1);
-				log.AppendLine("=== video " + p.Village.villageState + " " + p.GS.GetQuestStatus("afd394bb-1dd6-4ceb-8bab-5954761191c5") + "\n" + p.Game.Screen());
+				p.Tap("button_shop");
+				PickStoreItem(p);
+				p.Tap("button_accept");
+				Assert.Contains("Elf House is complete!", Notes);
+				TapAt(p, new Vector3(8, 1.5f, 0));
+				p.Tap("Toy Blocks");
+				Assert.Contains("Your Toy Blocks are ready!", Notes);
+				Assert.Contains("Elf House is complete!", Notes);
+
+				TapAt(p, new Vector3(0, 1.5f, -10));
+				p.Tap("button_play");
+				p.Wait(3);
+				p.Tap("General_Play");
+				p.Tap("General_Play");
+				PickStoreItem(p);
+				p.Run("drag 300 600 300 600");
+				for (int i = 0; i < 300 && !p.Shows("Minigame_Results_Continue"); i++) p.Wait(0.2f);
+				Assert.Contains("Reds Flight School is now available!", Notes);
+				p.Tap("Minigame_Results_Continue");
+				p.Wait(3);
+
+				Engine.Pause(true);
+				Assert.Contains("Reds Flight School is now available!", Notes);
+				Engine.Pause(false);
+				ClearVillage(p);
+				Assert.Empty(Notes);
+				p.Run("quit");
+				Assert.Equal(new[] { "Your elves miss you!" }, Notes);
 			}
-			} finally {
-			Engine.Output -= w;
-			File.WriteAllText("/tmp/svc/log.txt", log.ToString()); }
+		}
+
+		[Fact]
+		public void FreeStarVideoInTheStoreAndTheInterstitialOnItsTimer()
+		{
+			var log = new List<string>();
+			Action<string> keep = log.Add;
+			Engine.Output += keep;
+			try
+			{
+				using (var p = new Play(server: true))
+				{
+					Seed(p);
+					p.ToVillage();
+					p.Tap("button_shop");
+					int stars = p.Save.m_stars;
+					p.Tap("Get Stars for Free!");
+					p.Wait(0.5f);
+					Assert.Equal(stars + 1, p.Save.m_stars);
+					p.Tap("BackButton");
+
+					const string shown = "[log] showInsterstitial: Santas_Interstitial_Android";
+					p.Wait(175 - Time.time);
+					Assert.DoesNotContain(shown, log);
+					p.Wait(10);
+					Assert.Single(log, shown);
+				}
+			}
+			finally { Engine.Output -= keep; }
+		}
+
+		[Fact]
+		public void EachRewardedVideoPaysItsReward()
+		{
+			using (var p = new Play(server: true))
+			{
+				var tree = B(GrandTree, 0, -8, 12);
+				tree.tappableRank = 1;
+				tree.tappableTime = 50;
+				tree.tappableFailure = -50;
+				var stolen = B(Workshop, 8, 0, 10);
+				stolen.awardBells = 25;
+				stolen.awardXP = 5;
+				var building = B(ElfHouse, -8, 0, 4);
+				building.constructTime = building.timerConstruct = 30;
+				Seed(p, tree, stolen, building, B(Snowball, 0, 8, 1));
+				p.ToVillage();
+				Func<string, GridMapObject> at = id => p.Village.mapContainer.GetComponentsInChildren<GridMapObject>().First(g => g.toolBuildingID == id);
+				Action<Vector3> watch = world => { TapAt(p, world); p.Tap("Watch Video"); p.Wait(2); };
+
+				int bells = p.Save.m_bells, xp = p.Save.m_total_xp;
+				watch(new Vector3(0, 2, -8));
+				Assert.Equal(bells + 20, p.Save.m_bells);
+				Assert.Equal(xp + 10, p.Save.m_total_xp);
+				Assert.True(at(GrandTree).tappableTime > 0);
+
+				watch(new Vector3(8, 1.5f, 0));
+				Assert.Equal(bells + 20 + 25, p.Save.m_bells);
+				Assert.Equal(xp + 10 + 5, p.Save.m_total_xp);
+				Assert.Equal(GridMapObject.buildingState.normal, at(Workshop).state);
+
+				watch(new Vector3(-8, 1.5f, 0));
+				Assert.False(at(ElfHouse).underConstruction());
+
+				watch(new Vector3(0, 1.5f, 8));
+				Assert.Equal(QuestStatus.status.NotStarted, p.GS.GetQuestStatus("60b551ef-5c83-4ef1-9240-64251903620b"));
+			}
+		}
+
+		[Fact]
+		public void StarShopUnpaidFailsPaidGivesStarsThatClearVillageGivesBack()
+		{
+			using (var p = new Play(server: true))
+			{
+				Seed(p);
+				p.ToVillage();
+				p.Tap("button_shop");
+				p.Tap("Store_StarShop");
+				PickStoreItem(p);
+				Assert.True(p.Shows("Purchase_Confirm"));
+				p.Tap("Yes");
+				p.Wait(0.5f);
+				Assert.Contains(GUI.LastFrame, g => g.Text != null && g.Text.StartsWith("Purchase_Failed"));
+				Assert.Equal(5, p.Save.m_stars);
+				p.Tap("OK");
+				Assert.False(p.Shows("Purchase_Confirm"));
+
+				OpenIAB_Store.AnswerPaidForTests = true;
+				try
+				{
+					PickStoreItem(p);
+					p.Tap("Yes");
+					p.Wait(0.5f);
+				}
+				finally { OpenIAB_Store.AnswerPaidForTests = false; }
+				Assert.True(p.Shows("Purchase_Acknowledge"));
+				Assert.Equal(10, p.Save.m_stars);
+				Assert.Equal(5, PreviewLabs.PlayerPrefs.GetInt("starsPurchased"));
+				p.Tap("OK");
+				p.Tap("BackButton");
+
+				ClearVillage(p);
+				Assert.Equal(10, p.Save.m_stars);
+				Assert.Equal(5, PreviewLabs.PlayerPrefs.GetInt("starsPurchased"));
+			}
 		}
 	}
 }

@@ -210,8 +210,8 @@ namespace Game.Tests
 					Assert.Equal(10 * i, p.Save.m_total_xp);
 					Assert.Equal(500 + 20 * i, p.Save.m_bells);
 					if (i > 1 && i < 5) continue;
-					TapWorld(p, tree.transform.position);      // the next wait, and the rank (up after 50 > 40 XP)
-					Assert.True(p.Shows("Grand Tree") && p.Shows(i == 1 ? "LV 1 " : "LV 2 "));
+					TapWorld(p, tree.transform.position);      // the next wait, and the rank: up to the top one after 50 > 40 XP
+					Assert.True(p.Shows("Grand Tree") && p.Shows(i == 1 ? "LV 1 " : "MAX "));
 					Assert.Contains(GUI.LastFrame, g => g.Text != null && g.Text.EndsWith(" left"));
 					TapAndWait(p, "buttonExit");
 				}
@@ -380,6 +380,11 @@ namespace Game.Tests
 					Started(p, q);
 				VillageScript v = Enter(p);
 				Func<string, QuestStatus.status> status = p.GS.GetQuestStatus;
+				GridMapObject house = Place(p, "Elf House", -6, -2);
+				GridMapObject ws = Place(p, "Toy Workshop", 9, 4);
+				Started(p, StarOnWorkshop);
+				v.IncreaseQuestProgress(ws);
+				Assert.Equal(QuestStatus.status.Started, status(StarOnWorkshop));       // still under construction
 
 				v.IncreaseQuestProgress(Teddy);
 				Assert.Equal(QuestStatus.status.Started, status(Toymaker));
@@ -404,16 +409,11 @@ namespace Game.Tests
 				Assert.Equal(QuestStatus.status.Finished, status(LostPresents));
 				Assert.Empty(p.Save.m_QuestObjects);
 
-				GridMapObject house = Place(p, "Elf House", -6, -2);
 				house.Moved = true;
 				v.IncreaseQuestProgress(house);
 				Assert.Equal(QuestStatus.status.Finished, status(BobsConstruction));
 				Assert.Equal(QuestStatus.status.Started, status(LargeProject));
 
-				GridMapObject ws = Place(p, "Toy Workshop", 9, 4);
-				Started(p, StarOnWorkshop);
-				v.IncreaseQuestProgress(ws);
-				Assert.Equal(QuestStatus.status.Started, status(StarOnWorkshop));       // still under construction
 				Assert.True(Until(p, () => ws.state == GridMapObject.buildingState.normal, 60));
 				Assert.Equal(QuestStatus.status.Finished, status(StarOnWorkshop));
 			}
