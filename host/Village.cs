@@ -129,9 +129,14 @@ namespace Host
             return layout;
         }
 
+        /// <summary>A tutorial popup: its text and pictures (the dialog draws them and takes no taps).</summary>
         static GameObject TutorialLayout(string name)
         {
-            return Art.Layout(Nested(typeof(TutorialDialog), "Controls"), name);
+            var go = Art.Layout(Nested(typeof(TutorialDialog), "Controls"), name);
+            foreach (var p in go.GetComponent<GUIPositions>().m_Positions)
+                if (p.type == GameUtil.ControlType.Button)
+                    p.type = p.Name == "QuestText" ? GameUtil.ControlType.Label : GameUtil.ControlType.Image;
+            return go;
         }
 
         static void RegisterVillage()
@@ -162,6 +167,13 @@ namespace Host
             var promo = Engine.Prefab("GarraRo");
             var garraRo = promo.AddComponent<GarraRo>();
             garraRo.Controls = Art.Layout(typeof(GarraRo.ControlsEnum), "GarraRoControls");
+            foreach (var p in garraRo.Controls.GetComponent<GUIPositions>().m_Positions)
+            {
+                // The picture in the middle, sized to itself; its close button at its corner.
+                p.alignXCentered = p.alignYCentered = true;
+                p.x = p.y = 0;
+                p.width = p.height = p.Name == "BackButton" ? 60 : 0;
+            }
             garraRo.Skin = new GUISkin { name = "GarraRoSkin" };
             var puff = Engine.Prefab("puff");
 
@@ -204,6 +216,13 @@ namespace Host
                 village.TutorialControls = tutorialControls;
                 village.LanriTraADPrefab = promo;
                 Art.Fill(village);
+                // The right-hand panel is drawn from its art's sizes: a column about 350 wide, as its text expects.
+                menu.menuRightBack = Art.Texture("menuRightBack", 360, 64);
+                menu.menuRightHeader = Art.Texture("menuRightHeader", 360, 64);
+                menu.menuRightContentSmall = Art.Texture("menuRightContentSmall", 300, 150);
+                menu.menuRightContentBox = Art.Texture("menuRightContentBox", 300, 300);
+                menu.buttonUse = Art.Texture("buttonUse", 200, 60);
+                menu.buttonBuy = Art.Texture("buttonBuy", 200, 60);
                 Art.Fill(menu);
             });
         }

@@ -58,10 +58,10 @@ namespace UnityEngine
         // Host-facing: true while injected frames wait to be played.
         public static bool HasPendingInput { get { return queue.Count > 0; } }
 
-        // Host-facing: x, y are GUI coordinates (top-left origin). Two frames: Began, then Ended at the same point.
+        // Host-facing: x, y are GUI coordinates (top-left origin). Three frames: Began, Stationary, then Ended at the same point.
         public static void InjectTap(float x, float y)
         {
-            Gesture(0, t => new[] { new Vector2(x, y) });
+            Gesture(1, t => new[] { new Vector2(x, y) });
         }
 
         // Began at the start, Moved in even steps, Ended at the end.

@@ -49,7 +49,7 @@ namespace Game.Tests
 		{
 			Tap("Play");
 			Wait(8);
-			if (Shows("BackButton"))
+			if (UnityEngine.Object.FindObjectOfType<GarraRo>() != null)
 				Tap("BackButton");
 			Wait(1);
 			Assert.NotNull(Village);

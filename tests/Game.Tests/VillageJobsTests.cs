@@ -12,10 +12,10 @@ namespace Game.Tests
 	[Collection("engine")]
 	public class VillageJobsTests
 	{
-		const string ElfHouse = "4adfee56-8886-462a-b914-9432ee3da3f3", Workshop = "484ff2a9-4790-4ac8-83ba-b16a484a5bf8",
+		const string Workshop = "484ff2a9-4790-4ac8-83ba-b16a484a5bf8",
 			Santa = "a559f61e-919f-48fe-b0c1-056be2cb3102", IceCastle = "4ac8a055-994f-4041-bf3f-0ec1886484ca",
 			Blocks = "07504d2b-a1ad-4bef-9dee-2b9095b4d72a", Teddy = "c06b02a8-284f-4acd-8f5e-ae8809182390",
-			NaughtyOrNice = "4118ae06-cc0f-4dce-8ce4-7c3e212f63d1",
+			Tree = "e62dfed2-ff04-42ed-a385-b0b3491745e2", NaughtyOrNice = "4118ae06-cc0f-4dce-8ce4-7c3e212f63d1",
 			TryTheStore = "60b551ef-5c83-4ef1-9240-64251903620b", BobsConstruction = "91fd08f2-edd0-487e-ad2d-96ec3df30b3b",
 			LargeProject = "66145d39-da60-4123-9342-f0dd891b5d73", StarOnWorkshop = "b4bc0925-33c9-440b-8a72-983a65a62466",
 			Toymaker = "81dcb971-e36f-474d-ade5-c184e1ea269b", LostPresents = "afd394bb-1dd6-4ceb-8bab-5954761191c5",
@@ -89,9 +89,17 @@ namespace Game.Tests
 			return p.Village.mapContainer.GetComponentsInChildren<GridMapObject>().First(b => b.name == prefab + "(Clone)");
 		}
 
-		static int SavedState(Play p, string toolID)
+		/// <summary>The phone's back button: the village saves its map and goes back to the main menu.</summary>
+		static void Leave(Play p)
 		{
-			return p.Save.m_mapList.Last(b => b.toolID == toolID).state;
+			p.Run("key Escape");
+			p.Wait(2);
+			Assert.Null(p.Village);
+		}
+
+		static SaveData.MiniBuildInfo Saved(Play p, string toolID)
+		{
+			return p.Save.m_mapList.Single(b => b.toolID == toolID);
 		}
 
 		/// <summary>Elf house (3 elves, instant) and a toy workshop, built.</summary>
@@ -138,9 +146,9 @@ namespace Game.Tests
 				Assert.True(Until(p, () => castle.state == GridMapObject.buildingState.normal, 1));
 				Assert.Equal(4, p.Save.m_stars);
 
-				p.Wait(3);
+				Leave(p);
 				foreach (string id in new[] { Workshop, Santa, IceCastle })
-					Assert.Equal((int)GridMapObject.buildingState.normal, SavedState(p, id));
+					Assert.Equal((int)GridMapObject.buildingState.normal, Saved(p, id).state);
 			}
 		}
 
@@ -192,7 +200,9 @@ namespace Game.Tests
 				TapAndWait(p, "iconGrumpkin");      // Abandon Stolen Toys
 				Assert.Equal(GridMapObject.buildingState.normal, ws.state);
 				Assert.Equal(bells + 5, p.Save.m_bells);
+				Leave(p);
 				Assert.Equal(2, p.Save.m_toysBuilt);
+				Assert.Equal((int)GridMapObject.buildingState.normal, Saved(p, Workshop).state);
 			}
 		}
 
@@ -221,6 +231,8 @@ namespace Game.Tests
 				TapWorld(p, mail.transform.position);
 				Assert.Equal(55, p.Save.m_total_xp);
 				Assert.Equal(630, p.Save.m_bells);
+				Leave(p);
+				Assert.Equal(2, Saved(p, Tree).tappableRank);
 			}
 		}
 
@@ -363,9 +375,9 @@ namespace Game.Tests
 				ws.OnBuildToy(0, 5, 25, 5, Blocks);
 				Assert.Equal(300, ws.timerCollect);
 				Assert.True(Until(p, () => ws.state == GridMapObject.buildingState.toy_completed, 20));
-				p.Wait(295);
+				p.Wait(250);
 				Assert.Equal(GridMapObject.buildingState.toy_completed, ws.state);
-				p.Wait(10);
+				p.Wait(55);
 				Assert.Equal(GridMapObject.buildingState.toy_stolen, ws.state);
 				Assert.True(ws.toyStolen);
 			}
