@@ -53,7 +53,7 @@ public class GarraRo : MonoBehaviour {
     
     // Touch positions use a bottom-left origin, so y is flipped into GUI space before the hit test
     // against ImageRect.
-    Vector3 mousePosition = new Vector3(Village.gs.touchTapPos.x, Screen.height - Village.gs.touchTapPos.y, 0);
+    Vector3 mousePosition = new Vector3(Village.gs.touchDragPos.x, Screen.height - Village.gs.touchDragPos.y, 0);
     // Checked only on Repaint so one tap opens the link once, not once per GUI event; ShouldClose
     // also blocks a second open.
     if (Event.current.type == EventType.Repaint && Village.gs.touchTapUp && ImageRect.Contains(mousePosition) && !ShouldClose)
