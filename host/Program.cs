@@ -88,13 +88,34 @@ namespace Host
             Settle();
         }
 
-        /// <summary>Taps the centre of the last drawn element whose text (or texture name) is the given text.</summary>
+        /// <summary>Taps the centre of the last drawn element whose text (or texture name) is the given text, else the
+        /// place on the screen of the world object of that name.</summary>
         public bool Tap(string text)
         {
             var r = GUI.LastFrame.LastOrDefault(g => g.Text == text || g.Texture == text);
-            if (r == null) return false;
-            Tap(r.Rect.x + r.Rect.width / 2, r.Rect.y + r.Rect.height / 2);
+            if (r != null)
+                Tap(r.Rect.x + r.Rect.width / 2, r.Rect.y + r.Rect.height / 2);
+            else if (World().Any(w => w.name == text))
+            {
+                var w = World().First(o => o.name == text);
+                Tap(w.at.x, w.at.y);
+            }
+            else
+                return false;
             return true;
+        }
+
+        /// <summary>The world objects a tap can reach (those with a collider), where the camera shows them on the
+        /// screen, in GUI coordinates: the picture a renderer would give, as a list.</summary>
+        public (string name, Vector2 at)[] World()
+        {
+            var cam = Camera.main;
+            if (cam == null) return new (string, Vector2)[0];
+            return UnityEngine.Object.FindObjectsOfType(typeof(Collider)).Cast<Collider>()
+                .Where(c => c.gameObject.layer == 0)
+                .Select(c => (c.gameObject.name, (Vector2)cam.WorldToScreenPoint(c.transform.position)))
+                .Where(w => w.Item2.x >= 0 && w.Item2.x < Engine.ScreenWidth && w.Item2.y >= 0 && w.Item2.y < Engine.ScreenHeight)
+                .Select(w => (w.Item1, new Vector2(w.Item2.x, Engine.ScreenHeight - w.Item2.y))).ToArray();
         }
 
         public string Screen()
@@ -106,6 +127,8 @@ namespace Host
                     g.Rect.x, g.Rect.y, g.Rect.width, g.Rect.height, g.Text,
                     string.IsNullOrEmpty(g.Texture) ? "" : " [" + g.Texture + "]");
             }
+            foreach (var w in World())
+                sb.AppendFormat(CultureInfo.InvariantCulture, "{0,-13} {1,5:0} {2,5:0}  {3}\n", "World", w.at.x, w.at.y, w.name);
             return sb.ToString();
         }
 
