@@ -102,8 +102,7 @@ namespace Host
             loading.AddComponent<LoadingScreen>();
             Engine.RegisterResource("LoadingScreen_Prefab", loading);
 
-            foreach (var popup in new[] { "Welcome To Santas Village", "Click BuildingMove Icon", "Rotate Building" })
-                Engine.RegisterResource("Tutorial Popups/" + popup, TutorialLayout(popup));
+            Engine.RegisterResourceFolder("Tutorial Popups", TutorialLayout);
         }
 
         /// <summary>The store: tabs along the top, the item carousel centred at (512, 375) in the drag band y 300..500

@@ -21,6 +21,7 @@ namespace UnityEngine.Hosting
         internal static readonly List<Component> comps = new List<Component>();
         internal static readonly List<(Object obj, double at)> pendingDestroys = new List<(Object, double)>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        internal static readonly Dictionary<string, Func<string, Object>> resourceFolders = new Dictionary<string, Func<string, Object>>(StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<int, (string name, Action build)> scenes = new Dictionary<int, (string, Action)>();
         static readonly List<(int index, AsyncOperation op)> loadRequests = new List<(int, AsyncOperation)>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -41,6 +42,12 @@ namespace UnityEngine.Hosting
             resources[path] = obj;
             if (obj is GameObject go)
                 go.root.asset = true;
+        }
+
+        // Every path under folder/ that is not registered is made by make(name) when first loaded, then kept.
+        public static void RegisterResourceFolder(string folder, Func<string, Object> make)
+        {
+            resourceFolders[folder + "/"] = make;
         }
 
         // A template GameObject (prefab) to fill and reference from scene objects; build children under it.
@@ -157,6 +164,7 @@ namespace UnityEngine.Hosting
             comps.Clear();
             pendingDestroys.Clear();
             resources.Clear();
+            resourceFolders.Clear();
             scenes.Clear();
             loadRequests.Clear();
             Coroutine.running.Clear();

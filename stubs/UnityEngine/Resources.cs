@@ -17,6 +17,9 @@ namespace UnityEngine
 
         public static Object Load(string path, Type type)
         {
+            foreach (var folder in Engine.resourceFolders)
+                if (path.StartsWith(folder.Key, StringComparison.OrdinalIgnoreCase) && !Engine.resources.ContainsKey(path))
+                    Engine.RegisterResource(path, folder.Value(path.Substring(folder.Key.Length)));
             if (Engine.resources.TryGetValue(path, out Object registered) && type.IsInstanceOfType(registered))
                 return registered;
             if (!type.IsAssignableFrom(typeof(TextAsset)))
