@@ -30,9 +30,8 @@ namespace Host
         {
             for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic) continue;
                     var v = f.GetValue(c);
                     var ft = f.FieldType;
                     if (ft.IsArray && v == null)
@@ -86,7 +85,6 @@ namespace Host
                 p.width = 300;
                 p.height = 50;
                 p.scaleCentered = false;
-                p.SetName();
                 p.Name = names[i];
                 g.m_Positions[i] = p;
             }

@@ -94,14 +94,14 @@ namespace Host
         {
             var r = GUI.LastFrame.LastOrDefault(g => g.Text == text || g.Texture == text);
             if (r != null)
-                Tap(r.Rect.x + r.Rect.width / 2, r.Rect.y + r.Rect.height / 2);
-            else if (World().Any(w => w.name == text))
             {
-                var w = World().First(o => o.name == text);
-                Tap(w.at.x, w.at.y);
+                Tap(r.Rect.x + r.Rect.width / 2, r.Rect.y + r.Rect.height / 2);
+                return true;
             }
-            else
+            var w = World().FirstOrDefault(o => o.name == text);
+            if (w.name == null)
                 return false;
+            Tap(w.at.x, w.at.y);
             return true;
         }
 

@@ -44,9 +44,7 @@ namespace Host
             gs.Audio = go.AddComponent<AudioSource>();
             gs.audioMenu = go.AddComponent<AudioSource>();
             Art.Fill(gs, 1);
-            gs.rankNumHouse = gs.rankNumShop = gs.rankNumSpecial = gs.rankNumRoads = gs.rankNumDeco = new int[8];
             gs.m_Levelup_Prefab = LevelUpPrefab();
-            gs.m_Popup_Prefab = Engine.Prefab("Popup");
             gs.TutorialPrefab = TutorialPrefab();
             Child(go, "Metrics").AddComponent<Metrics>().URL = ServerUrl;
             Child(go, "AATKitController").AddComponent<AATKitController>();
