@@ -160,6 +160,14 @@ namespace Host
                     Input.InjectDrag(n[0], n[1], n[2], n[3]);
                     Settle();
                     break;
+                case "pinch":
+                    Input.InjectPinch(n[0], n[1], n[2], n[3]);
+                    Settle();
+                    break;
+                case "rotate":
+                    Input.InjectRotate(n[0], n[1], n[2], n[3]);
+                    Settle();
+                    break;
                 case "type":
                     Input.InjectText(m.Groups[1].Value);
                     Settle();

@@ -755,8 +755,7 @@ public class menuRight : MonoBehaviour
             if (buildScr != null)
             {
                 METRIC.SEND("building|fast_track|" + buildScr.GUID);
-                // A building fast-track sends no unschedule call, unlike the toy and tree
-                // fast-tracks.
+                PUSH.unscheduleLocalNotification(buildScr.GUID);
                 buildScr.timerConstruct = 0.01f;
                 buildScr.finishNow = true;
             }

@@ -59,6 +59,7 @@ namespace UnityEngine
             if (Engine.QuitRequested)
                 return;
             Engine.QuitRequested = true;
+            Engine.Broadcast("OnApplicationPause", true);
             Engine.Broadcast("OnApplicationQuit", null);
         }
 

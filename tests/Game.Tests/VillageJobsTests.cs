@@ -133,11 +133,12 @@ namespace Game.Tests
 				Assert.Equal(3, p.Village.elfNumFree);
 
 				GridMapObject santa = Place(p, "Santa's House", -7, 6);
-				Assert.True(santa.underConstruction());
+				Assert.True(santa.underConstruction() && PUSH.SendBuffer.ContainsKey(santa.GUID));
 				TapWorld(p, santa.transform.position);
 				Assert.True(p.Shows("Build Status"));
 				TapAndWait(p, "Village_Use1");
 				Assert.Equal(4, p.Save.m_stars);
+				Assert.False(PUSH.SendBuffer.ContainsKey(santa.GUID));
 				Assert.True(Until(p, () => santa.state == GridMapObject.buildingState.normal, 1));
 
 				GridMapObject castle = Place(p, "Ice Castle", 7, -4);

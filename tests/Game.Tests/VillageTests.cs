@@ -84,12 +84,10 @@ namespace Game.Tests
 				p.Run("drag 600 400 400 400");
 				Assert.NotEqual(Vector3.zero, p.Save.m_camTarg);
 				float size = cam.orthographicSize;
-				Input.InjectPinch(512, 400, 200, 260);
-				p.Game.Settle();
+				p.Run("pinch 512 400 200 260");
 				Assert.True(cam.orthographicSize < size);
 				Vector3 look = cam.transform.forward;
-				Input.InjectRotate(512, 400, 200, 30);
-				p.Game.Settle();
+				p.Run("rotate 512 400 200 30");
 				Assert.NotEqual(look, cam.transform.forward);
 				Tap(p, "Rank: B");
 				Assert.True(p.Shows("Town Status") && p.Shows("Level 1-5 Rank: B") && p.Shows("Roads: 6/5"));
@@ -221,6 +219,11 @@ namespace Game.Tests
 			Assert.Equal(village, first.Save.m_mapList.Select(b => b.GUID + b.pos));
 			Assert.Equal(target, first.Save.m_camTarg);
 
+			Tap(first, "BackButton");           // the tutorial's welcome, then a move accepted just before quitting
+			Tap(first, "button_move");
+			Tap(first, "deco-snowman(Clone)");
+			PlaceAt(first, new Vector3(8, 0, -3));
+			Tap(first, "button_accept");
 			first.Run("quit");
 			Assert.True(File.Exists(Path.Combine(first.Dir, "saveGame_1.txt")) && File.Exists(PreviewLabs.PlayerPrefs.fileNameBackup));
 			first.Game.Stop();
@@ -228,7 +231,8 @@ namespace Game.Tests
 			using (var p = new Play(dir: first.Dir))
 			{
 				Enter(p);
-				Assert.Equal(village, p.Save.m_mapList.Select(b => b.GUID + b.pos));
+				Assert.Equal(new Vector3(8, 0, -3), Saved(p, Snowman).pos);
+				Assert.Equal(village.Count, p.Save.m_mapList.Count(b => village.Contains(b.GUID + b.pos)) + 1);
 				Assert.Equal(14, p.Village.mapContainer.transform.childCount);
 			}
 		}
