@@ -76,6 +76,9 @@ namespace Game.Tests
 				p.Wait(3);
 				Assert.Equal(5, Application.loadedLevel);
 				int bells = p.Save.m_bells, xp = p.Save.m_total_xp;
+				// The game draws its drops from its own System.Random; a fixed seed keeps the run the same each time.
+				typeof(NaughtyOrNiceScene).GetField("_r", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+					.SetValue(Find<NaughtyOrNiceScene>(), new System.Random(1));
 				Begin(p);
 				var bag = GameObject.Find("toysack");
 				PlayToResults(p, () =>

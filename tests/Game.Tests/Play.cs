@@ -15,6 +15,7 @@ namespace Game.Tests
 
 		public Play(bool server = false, string dir = null)
 		{
+			UnityEngine.Random.InitState(1);
 			Dir = dir ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 			Game = new Host.Game(Dir, server ? 0 : -1);
 		}
