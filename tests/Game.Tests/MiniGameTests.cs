@@ -99,7 +99,6 @@ namespace Game.Tests
 		{
 			using (var p = new Play())
 			{
-				UnityEngine.Random.InitState(1);
 				Open(p, 3);
 				int bells = p.Save.m_bells, xp = p.Save.m_total_xp;
 				Begin(p);
