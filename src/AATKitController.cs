@@ -17,6 +17,12 @@ public class AATKitController : MonoBehaviour
 	
 	private void Awake()
 	{
+		// A copy made by loading its scene again goes at once, so the SDK is set up only once.
+		if (_instance != null && _instance != this)
+		{
+			Destroy(gameObject);
+			return;
+		}
 		if (!DontDestroyCalled)
 		{
 			DontDestroyCalled = true;

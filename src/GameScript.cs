@@ -591,7 +591,7 @@ public class GameScript : MonoBehaviour
                 {
                     playMusic(musicForVillage, 1.0f);
                 }
-                if (musicForMenu != null)
+                else if (musicForMenu != null)
                 {
                     playMenuMusic();
                 }
@@ -790,7 +790,7 @@ public class GameScript : MonoBehaviour
                     if (xmasDay() && !shownXmas) showComic = true;
 
                     //comic shown, goes to village after
-                    if (loadLevel == 1 && showComic)
+                    if (loadLevel == 2 && showComic)
                     {
 						Application.LoadLevelAsync("ComicScreens");
                     }
@@ -1487,7 +1487,7 @@ public class GameScript : MonoBehaviour
                 if(filePath.Name.Contains("saveGame_"))
                 {
                     string value = PlayerPrefs.GetString(filePath.Name);
-                    if(value != null)
+                    if(!string.IsNullOrEmpty(value))
                     {
                         filesToSave.Add(filePath.Name);
                     }
@@ -2262,6 +2262,7 @@ public class GameScript : MonoBehaviour
                         int[] oldAmtDones = questStatus.AmtDone2.ToArray();
                         questStatus.AmtDone2.Clear();
                         questStatus.AmtDone2.AddRange(oldAmtDones);
+                        questStatus.AmtDone2.AddRange(new int[objectiveCount - oldAmtDones.Length]);
                     }
                 }
             }
@@ -2454,6 +2455,7 @@ public class GameScript : MonoBehaviour
             UnityEngine.Debug.Log("Error Message: " + ex.Message);
             UnityEngine.Debug.Log("Error StackTrace: " + ex.StackTrace);
             forceErrorPopUp(ex.Message);
+            throw;
         }
         return true;
     }
@@ -3191,6 +3193,8 @@ public class GameScript : MonoBehaviour
             catch (Exception e)
             {
                 MonoBehaviour.print("error=" + e);
+                changeState(gameStates.options);
+                PopupDialog.Open("Server Error", PopupDialog.Types.OK, this);
             }
         }
     }
@@ -3245,6 +3249,8 @@ public class GameScript : MonoBehaviour
             catch (Exception e)
             {
                 MonoBehaviour.print("error=" + e);
+                changeState(gameStates.options);
+                PopupDialog.Open("Server Error", PopupDialog.Types.OK, this);
             }
         }
     }

@@ -129,12 +129,17 @@ public sealed class GameUtil{
 	}
 	
 	public static void WriteFile(string text){
-		// Appends to a fixed path on the C: drive; on platforms without that path the constructor
-		// throws.
-		StreamWriter sr = new StreamWriter("c:\\fatal_error_debug.txt", true);
-		sr.WriteLine(DateTime.Now.ToShortTimeString() + ": " + text);
-		sr.Flush();
-		sr.Close();
+		// Appends to a fixed path on the C: drive; where that path can't be written the failure is
+		// only logged.
+		try{
+			StreamWriter sr = new StreamWriter("c:\\fatal_error_debug.txt", true);
+			sr.WriteLine(DateTime.Now.ToShortTimeString() + ": " + text);
+			sr.Flush();
+			sr.Close();
+		}
+		catch( Exception e ){
+			Debug.Log(e);
+		}
 	}
 	
 	public static bool ContainsNoCase(string baseString, string innerValue){
@@ -277,7 +282,7 @@ public sealed class GameUtil{
 		if(globalScale.x == 0 && globalScale.y == 0)
 			globalScale = Vector2.one;
 		
-		var useStyle = pos.style.Length > 0;
+		var useStyle = !string.IsNullOrEmpty(pos.style);
 		var rect = new Rect();
 		
 		
@@ -336,19 +341,19 @@ public sealed class GameUtil{
 		// Center Options
 		if (pos.alignXCentered){
 			if (pos.scaleToResolution) {
-				// Centering adds to the x already set above, so pos.x is counted twice and the
-				// offset shifts from the centre as well.
-				rect.x += res.x*0.5f - rect.width*0.5f + pos.x;
+				// Centering adds to the x already set above, so pos.x and the offset shift from
+				// the centre.
+				rect.x += res.x*0.5f - rect.width*0.5f;
 			}
 			else
-				rect.x += Screen.width*0.5f - rect.width*0.5f + pos.x;
+				rect.x += Screen.width*0.5f - rect.width*0.5f;
 		}
 		if (pos.alignYCentered){
 			if (pos.scaleToResolution) {
-				rect.y += res.y*0.5f - rect.height*0.5f + pos.y;
+				rect.y += res.y*0.5f - rect.height*0.5f;
 			}
 			else
-				rect.y += Screen.height*0.5f - rect.height*0.5f + pos.y;
+				rect.y += Screen.height*0.5f - rect.height*0.5f;
 		}
 
 		if (text == null)
@@ -378,13 +383,14 @@ public sealed class GameUtil{
 
 					rect.x = newPos.x; rect.y = newPos.y;
 					rect.width *= resScale.x; rect.height *= resScale.y;
+					pivot.x *= resScale.x; pivot.y *= resScale.y;
 				} else {
 					GUIUtility.ScaleAroundPivot(resScale, Vector2.zero);
 				}
 			}
 			
 			// Applied after the resolution scale, so the pivot is in native-resolution
-			// coordinates.
+			// coordinates, or in screen coordinates when only the position was scaled.
 			GUIUtility.ScaleAroundPivot(globalScale, pivot);
 		}
 		// Saved before the matrix is restored below, so m_LastRect can be mapped into screen

@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Serialization;
 using UnityEngine;
 
@@ -86,7 +87,7 @@ public class SubCategory {
 			var ranges = prop.Split(':');
 			result = new float[ranges.Length];
 			for (int i = 0; i < ranges.Length; i++) {
-				float.TryParse(ranges[i], out result[i]);
+				float.TryParse(ranges[i], NumberStyles.Float, CultureInfo.InvariantCulture, out result[i]);
 			}
 		} else {
 			Debug.LogWarning("GetPropAsRange: Property + " + name + " Not found");
@@ -123,7 +124,7 @@ public class SubCategory {
 					break;
 				case "Single":
 					float floatRes;
-					float.TryParse(val, out floatRes);
+					float.TryParse(val, NumberStyles.Float, CultureInfo.InvariantCulture, out floatRes);
 					typeField.SetValue(dataObject, floatRes);
 					break;
 				case "Boolean":

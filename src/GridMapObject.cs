@@ -900,14 +900,14 @@ public class GridMapObject : MonoBehaviour
                 GameObject npc = village.npcSpawn(gameObject, Resources.Load("Characters/knuknu questgiver") as GameObject);
                 npc.transform.parent = this.transform;
                 villageNPC vnpc = npc.GetComponent<villageNPC>();
-                vnpc.parentBuilding = npc;
+                vnpc.parentBuilding = gameObject;
             }
         }
         string character = GenericEditor.GetItemProperty("Group_Items:UniqueID:" + toolBuildingID, "Character");
-        // "None" is matched case-insensitively and means no resident. Unlike the elf award, this
-        // spawn is not guarded and runs on every call.
+        // "None" is matched case-insensitively and means no resident. A resident is spawned only
+        // while the building has none, so repeated calls do not duplicate it.
         if (!String.IsNullOrEmpty(character) && String.Compare(character, "None", true) != 0
-                                               && ok)
+                                               && ok && !myNPCscr)
         {
             GameObject npc = village.npcSpawn(gameObject, Resources.Load("Characters/" + character) as GameObject);
             myNPC = npc;

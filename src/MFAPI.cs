@@ -67,7 +67,7 @@ public class MFAPI : MonoBehaviour
 			this.url = this.prod_url;
 			break;
 		default:
-			this.url = "http://api.gameservice.example/santaapi/api/json/v2";
+			this.url = "https://api.gameservice.example/santaapi/api/json/v2";
 			break;
 		}
 	}
@@ -210,13 +210,13 @@ public class MFAPI : MonoBehaviour
 
 	public string accessToken;
 
-	public string prod_url = "http://api.gameservice.example/santaapi/api/json/v2";
+	public string prod_url = "https://api.gameservice.example/santaapi/api/json/v2";
 
-	public string dev_URL = "http://dev1.gameservice.example/santaapi/api/json/v2";
+	public string dev_URL = "https://dev1.gameservice.example/santaapi/api/json/v2";
 
 	public string localhost_URL = "http://localhost:8080/santaapi/api/json/v2";
 
-	public string url = "http://api.gameservice.example/santaapi/api/json/v2";
+	public string url = "https://api.gameservice.example/santaapi/api/json/v2";
 
 	public delegate void ResponseDelegate(IResponse res);
 

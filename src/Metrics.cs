@@ -52,14 +52,15 @@ public class Metrics : MonoBehaviour
         string current_run_time = time_now.Day.ToString() + time_now.Month.ToString() + time_now.Year.ToString();
 
         // Runs only on the first launch of a new day when this session's flush could not connect.
-        // The merged buffer is saved under "unsent_" plus the old date. "dates" and "dates_count"
+        // The merged buffer moves to "unsent_" plus the old date. "dates" and "dates_count"
         // are parallel slash-separated lists: entry i of "dates_count" is the sent count for entry
-        // i of "dates", starting at "0".
-        if (current_run_time != last_run_date && UNABLE_TO_CONNECT)
+        // i of "dates", starting at the count already sent from the buffer.
+        if (current_run_time != last_run_date && last_run_date != string.Empty && UNABLE_TO_CONNECT)
         {
             string unsent_messages = Merge_Buffers();
 
             Store_Local_Data("unsent_" + last_run_date, unsent_messages);
+            Store_Local_Data("unsent_out", string.Empty);
 
             string dates_to_buffer = Retrieve_Local_Data("dates", string.Empty);
             if (dates_to_buffer != string.Empty)
@@ -78,10 +79,12 @@ public class Metrics : MonoBehaviour
                 dates_to_buffer_count = dates_to_buffer_count + "/";
             }
 
-            dates_to_buffer_count = dates_to_buffer_count + "0";
+            dates_to_buffer_count = dates_to_buffer_count + Retrieve_Local_Data("sent_messages_count", 0);
 
             Store_Local_Data("dates_count", dates_to_buffer_count);
+            Store_Local_Data("sent_messages_count", 0);
         }
+        Store_Local_Data("last_run_date", current_run_time);
 
         StartCoroutine(Clear_Old_Buffers());
 
@@ -133,25 +136,26 @@ public class Metrics : MonoBehaviour
                         dates_to_buffer_count[i] = sent_messages_count.ToString();
                         // The count is saved after every successful send so that progress survives
                         // a quit part way through.
-                        Store_Local_Data("dates_count", string.Join("/", dates_to_buffer_count));
+                        Store_Local_Data("dates_count", string.Join("/", dates_to_buffer_count, i, dates_to_buffer_count.Length - i));
                     }
                 }
             }
 
             if (UNABLE_TO_CONNECT) yield break; // kept, with its sent count, for the next try
-            // The first entry is dropped from both lists together to keep them parallel.
-            string[] temp_dates_to_buffer_count = new string[dates_to_buffer_count.Length - 1];
-            for (int j = 0; j < dates_to_buffer_count.Length - 1; j++)
+            // Entry i, the first one still stored, is dropped from both lists together to keep them
+            // parallel.
+            string[] temp_dates_to_buffer_count = new string[dates_to_buffer_count.Length - 1 - i];
+            for (int j = 0; j < temp_dates_to_buffer_count.Length; j++)
             {
-                temp_dates_to_buffer_count[j] = dates_to_buffer_count[j + 1];
+                temp_dates_to_buffer_count[j] = dates_to_buffer_count[j + 1 + i];
             }
 
             Store_Local_Data("dates_count", string.Join("/", temp_dates_to_buffer_count));
 
-            string[] temp_dates_to_buffer = new string[dates_to_buffer.Length - 1];
-            for (int j = 0; j < dates_to_buffer.Length - 1; j++)
+            string[] temp_dates_to_buffer = new string[dates_to_buffer.Length - 1 - i];
+            for (int j = 0; j < temp_dates_to_buffer.Length; j++)
             {
-                temp_dates_to_buffer[j] = dates_to_buffer[j + 1];
+                temp_dates_to_buffer[j] = dates_to_buffer[j + 1 + i];
             }
 
             Store_Local_Data("dates", string.Join("/", temp_dates_to_buffer));
@@ -181,6 +185,8 @@ public class Metrics : MonoBehaviour
         while (Messages_to_Delete > 0)
         {
             temp_index = unsent_out.IndexOf('/', temp_index) + 1;
+            // With no '/' left, the rest of the buffer goes too.
+            if (temp_index == 0) temp_index = unsent_out.Length;
             Messages_to_Delete--;
         }
 
@@ -324,7 +330,7 @@ public class Metrics : MonoBehaviour
                 }
                 else
                 {
-                    unsent_messages = Retrieve_Local_Data("unsent_in", string.Empty);
+                    unsent_messages = Retrieve_Local_Data("unsent_out", string.Empty);
                 }
             }
             else
@@ -437,6 +443,7 @@ public class Metrics : MonoBehaviour
         if (www.error != null)
         {
             Debug.Log("SendJSON error " + www.error);
+            www.Dispose();
         }
         else
         {
@@ -470,8 +477,8 @@ public class Metrics : MonoBehaviour
                 Destroy(GarraRo.MostRecentlyDownloadedPicture);
             GarraRo.MostRecentlyDownloadedPicture = pictureWWW.texture;
             GarraRo.DownloadedPictureSuccessfully = true;
-            pictureWWW.Dispose();            
         }
+        pictureWWW.Dispose();
 
         www.Dispose();
         }

@@ -55,9 +55,7 @@ public class MiniGameBase : MonoBehaviour
 			// the same prefix.
 			PUSH.scheduleLocalNotification ( m_Prefix, m_GameName + " is now available!", (int)( m_GameLockedMinutes * 60f ) );
 
-			// Minutes are truncated to a whole number here, while the notification uses the
-			// fractional minutes.
-			m_GameScript.m_SaveData.MiniGameAvailable[(int)m_gameType] = ( System.DateTime.Now + new TimeSpan(0, (int) m_GameLockedMinutes,0)).ToString();		
+			m_GameScript.m_SaveData.MiniGameAvailable[(int)m_gameType] = ( System.DateTime.Now + TimeSpan.FromMinutes(m_GameLockedMinutes)).ToString();		
 		}else{
 			METRIC.SEND("minigame|practice|"+m_minigameID);
 		}

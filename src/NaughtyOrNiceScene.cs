@@ -259,9 +259,11 @@ public class NaughtyOrNiceScene : MiniGameBase
     	BonusSpawnInx = new int[numberBonusRewards];
 		string bonusSpawnStrList = string.Empty;
     	for (int k = 0; k < numberBonusRewards; k++) {
-    		// Indices are drawn independently and may repeat, so fewer distinct bonus slots than
-    		// numberBonusRewards can be produced.
-    		BonusSpawnInx [k] = _r.Next (0, numberGoodToys + numberBonusRewards);
+    		// An index already drawn is drawn again, so there are numberBonusRewards distinct bonus
+    		// slots.
+    		do {
+    			BonusSpawnInx [k] = _r.Next (0, numberGoodToys + numberBonusRewards);
+    		} while (Array.IndexOf (BonusSpawnInx, BonusSpawnInx [k], 0, k) >= 0);
 			bonusSpawnStrList += BonusSpawnInx [k] + "----"; 
     	}
 
@@ -269,10 +271,10 @@ public class NaughtyOrNiceScene : MiniGameBase
 
 
 
-    	// Walks every timeline step up to 10000 and turns matching spawn times into pending items.
-    	// Times at or beyond 10000 are never created, and a time of 0 is skipped because the
+    	// Walks every timeline step up to 10000, or up to the last good or bonus time if later, and
+    	// turns matching spawn times into pending items. A time of 0 is skipped because the
     	// checks below need a value above zero.
-    	for (int m = 0; m < 10000; m++) {
+    	for (int m = 0; m < 10000 || m <= spawnTimes [spawnTimes.Length - 1]; m++) {
     		int goodToySpawnedInSec = 0;
 			int badToySpawnedInSec = 0;
 			float speed = 0;
@@ -401,10 +403,10 @@ public class NaughtyOrNiceScene : MiniGameBase
     {
 	 Vector3 vec;
     vec.z = 0f;
-    // Next(n) excludes n, so Count - 1 leaves out the last dropper, and x and y may come from
-    // different droppers.
-    vec.x = _toyDropperList[_r.Next(_toyDropperList.Count - 1)].transform.position.x ;
-    vec.y = _toyDropperList[_r.Next(_toyDropperList.Count - 1)].transform.position.y + 0.5f;
+    // x and y come from the same dropper, any of them.
+    int dropper = _r.Next(_toyDropperList.Count);
+    vec.x = _toyDropperList[dropper].transform.position.x ;
+    vec.y = _toyDropperList[dropper].transform.position.y + 0.5f;
     return vec;
     }
 
@@ -674,9 +676,10 @@ public class NaughtyOrNiceScene : MiniGameBase
 	    if (obj.transform.position.y < 2) {
 	       
 	       float newOffset = 0;
-	       // Pushes out along the bag's direction of motion; if the bag has not moved, the vector
-	       // has zero length and the push lands on the bag centre.
+	       // Pushes out along the bag's direction of motion; if the bag has not moved, out on the
+	       // toy's side of the bag.
 	       Vector3 v = Vector3.Normalize(bagBottom.transform.position - new Vector3(bagCont.prevPos.x, bagBottom.transform.position.y, bagBottom.transform.position.z));
+	       if (v == Vector3.zero) v = new Vector3(obj.transform.position.x < bagBottom.transform.position.x ? -1 : 1, 0, 0);
 	       Vector3 posOffsetOut = bagBottom.transform.position + v * 4.1f;
 	       newOffset = posOffsetOut.x;
 
@@ -933,9 +936,9 @@ public class NaughtyOrNiceScene : MiniGameBase
 
         int score;
         int maxnegativeScore = (int) Mathf.Max (negativeScore, highAccScore);
-        // The rating uses the worse of missed good toys and caught bad toys. Only exactly 3, 2 or
-        // 1 is graded; any other count, including more than 3, falls to gold.
-        if (maxnegativeScore == 3) {
+        // The rating uses the worse of missed good toys and caught bad toys: 3 or more, 2 and 1
+        // are graded, and none is gold.
+        if (maxnegativeScore >= 3) {
             if (extraScore == 1) {
                 // Bronze
                 score = 3;

@@ -103,11 +103,15 @@ public class NaughtyOrNiceTouchController : MonoBehaviour
 			// Only the screen x and y of the tap are kept.
 			this.touchTapPos.z = 0f;
 		}
-		// While the cursor is locked the axes are not re-read, so mouseMove keeps its last value.
+		// While the cursor is locked the axes are not read, so the mouse gives no movement.
 		if (Cursor.lockState != CursorLockMode.Locked)
 		{
 			this.mouseMove.x = Input.GetAxis("Mouse X");
 			this.mouseMove.y = Input.GetAxis("Mouse Y");
+		}
+		else
+		{
+			this.mouseMove = Vector3.zero;
 		}
 		if (Input.GetMouseButton(0))
 		{

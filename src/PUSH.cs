@@ -179,9 +179,8 @@ public static class PUSH  {
 			fields = notification.Split (',');
 			parsedTime = 0;
 
-			// Any triplet with fewer than three fields throws here; only a failed number parse is
-			// skipped.
-			didParse = int.TryParse(fields[2], out parsedTime);
+			// A triplet with fewer than three fields, like a failed number parse, is skipped.
+			didParse = fields.Length >= 3 && int.TryParse(fields[2], out parsedTime);
 			
 			// Notifications already due while the app was closed are discarded, not fired late.
 			if(!didParse || (parsedTime-currentTime <= 0)) continue;

@@ -384,6 +384,7 @@ public class QuestMenu : MonoBehaviour
 	
 	void CloseMenu()
 	{
+		CloseMenuNow = false;
 		m_GameScript.delayTouch();
 		m_GameScript.PlaySound(m_GameScript.sfx_menuMove, m_VillageScript.listener.transform.position, 1.0f, 1.0f, false, m_VillageScript.listener, 1);
 		// Returns the village to the state that Start switched away from before this object is

@@ -301,7 +301,7 @@ public class RFS_GameLogic : MiniGameBase
         // This ID and game name are passed to Check_Victory and the results menu.
         m_minigameID = "a735d1b0-7def-465b-acd0-b4d79a5b0d1a";
         m_gameType = GameScript.minigames.RedsFlightSchool;
-        m_score = GetScore();
+        m_score = Score;
         m_GameName = "Reds Flight School";
         Check_Victory();  
 

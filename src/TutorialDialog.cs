@@ -100,14 +100,15 @@ public class TutorialDialog : MonoBehaviour
 			}
 			else
 			{
+				Matrix4x4 oldMatrix = GUI.matrix;
 				if( Village.TutorialInvert2DArrow && pos == (int)Controls.YesButton )
 				{
-					// Mirrors horizontally around the control's centre; GUI.matrix is not
-					// restored, so every control drawn after YesButton in this pass is mirrored
-					// too.
+					// Mirrors horizontally around the control's centre; GUI.matrix is restored
+					// after it, so only YesButton is mirrored.
 					GUIUtility.ScaleAroundPivot( new Vector2( -1, 1 ), new Vector2( GameUtil.m_AllPositions[ pos ].x + GameUtil.m_AllPositions[ pos ].width * 0.5f, GameUtil.m_AllPositions[ pos ].y + GameUtil.m_AllPositions[ pos ].height * 0.5f ) );
 				}
 				GameUtil.DrawControl( pos );
+				GUI.matrix = oldMatrix;
 			}
 		}
 	}

@@ -1547,8 +1547,6 @@ public class VillageScript : MonoBehaviour
 		
 		if(uniquePathID >= 0)
 		{
-			GridMap[GridIX,GridIZ].pathID = uniquePathID;
-		
 			if(GridMap[GridIX,GridIZ].pathID == uniquePathID)
 			{
 				if(nodeCost < GridMap[GridIX,GridIZ].cost)
@@ -1558,6 +1556,7 @@ public class VillageScript : MonoBehaviour
 			else
 				GridMap[GridIX,GridIZ].cost = nodeCost;
 			
+			GridMap[GridIX,GridIZ].pathID = uniquePathID;
 		}
 		else
 		{
@@ -2862,6 +2861,7 @@ public class VillageScript : MonoBehaviour
 	
 	void checkKeyboardHacks()
 	{
+		if (!GLOBAL.DEBUGMODE) return;
 		showLocked();
 
 		if(Input.GetKeyDown(KeyCode.U))
@@ -3557,7 +3557,9 @@ public class VillageScript : MonoBehaviour
 						continue;
 					if (qobject.GetProp("Objective") != "Buy and Place Objects" && qobject.GetProp("Objective") != "Manipulate Building")
 						continue;
+					// One call counts the placement for every started quest.
 					IncreaseQuestProgress(placing_info);
+					break;
 				}
 			}
 			
@@ -3948,7 +3950,7 @@ public class VillageScript : MonoBehaviour
 			if( questData == null )
 			{
 				float minDist = 20.0f;
-				float.TryParse(objective.GetProp("Minimum distance from Quest Giver"), out minDist);
+				float.TryParse(objective.GetProp("Minimum distance from Quest Giver"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minDist);
 				minDist *= minDist;
 				
 				int sanity = 600;

@@ -704,7 +704,7 @@ public class menuRight : MonoBehaviour
 
         int ret = 0;
 
-        ret = drawTappableWait();
+        ret = stolen ? drawTappableStolen() : drawTappableWait();
 
         if (ret == 2)
         {
