@@ -126,7 +126,13 @@ public class Metrics : MonoBehaviour
                     }
                     else
                     {
-                        yield return sendFromBuffer(unsent_message);
+                        // A failed send is tried again until the attempts run out.
+                        int attempts;
+                        do
+                        {
+                            attempts = Connection_Attempts;
+                            yield return sendFromBuffer(unsent_message);
+                        } while (Connection_Attempts > attempts);
 
                         if (UNABLE_TO_CONNECT)
                         {
@@ -229,7 +235,12 @@ public class Metrics : MonoBehaviour
             }
             else
             {
-                yield return sendFromBuffer(unsent_message);
+                int attempts;
+                do
+                {
+                    attempts = Connection_Attempts;
+                    yield return sendFromBuffer(unsent_message);
+                } while (Connection_Attempts > attempts);
 
                 if (UNABLE_TO_CONNECT)
                 {

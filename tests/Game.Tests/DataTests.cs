@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +19,7 @@ namespace Game.Tests
     <LayoutItemData><LayoutItemName>Build time (HH:MM:SS)</LayoutItemName><Data>00:00:05</Data></LayoutItemData>
     <LayoutItemData><LayoutItemName>Unique Building</LayoutItemName><Data>True</Data></LayoutItemData>
     <LayoutItemData><LayoutItemName>Range</LayoutItemName><Data>1:2.5:x</Data></LayoutItemData>
+    <LayoutItemData><LayoutItemName>Speed</LayoutItemName><Data>1.5</Data></LayoutItemData>
    </Items></SubCategoryData>
    <SubCategoryData><Items>
     <LayoutItemData><LayoutItemName>Display Name</LayoutItemName><Data>Elf House</Data></LayoutItemData>
@@ -44,6 +46,7 @@ namespace Game.Tests
 			public bool UniqueBuilding;
 			public System.TimeSpan BuildTime;
 			public float[] Range;
+			public float Speed;
 		}
 
 		static void LoadXml()
@@ -76,6 +79,14 @@ namespace Game.Tests
 		[Fact]
 		public void SubCategoryReadsRangesAndAssignsByFieldType()
 		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");	// a device whose decimal separator is a comma
+			try { ReadsRangesAndAssignsByFieldType(); }
+			finally { CultureInfo.CurrentCulture = culture; }
+		}
+
+		static void ReadsRangesAndAssignsByFieldType()
+		{
 			LoadXml();
 			var house = GenericEditor.GetSingleItem("Group_Items:UniqueID:u1");
 			Assert.Equal(new[] { 1f, 2.5f, 0f }, house.GetPropAsRange("Range"));
@@ -86,11 +97,13 @@ namespace Game.Tests
 			house.Assign("Unique Building", t, null);
 			house.Assign("Build time (HH:MM:SS)", t, "BuildTime");
 			house.Assign("Range", t, null);
+			house.Assign("Speed", t, null);
 			Assert.Equal(25, t.BellCost);
 			Assert.Equal("Elf House", t.Name);
 			Assert.True(t.UniqueBuilding);
 			Assert.Equal(System.TimeSpan.FromSeconds(5), t.BuildTime);
 			Assert.Equal(2.5f, t.Range[1]);
+			Assert.Equal(1.5f, t.Speed);
 		}
 
 		[Fact]

@@ -95,6 +95,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void NaughtyOrNiceOnHardDropsEveryPlannedToyAndBonusItem()
+		{
+			using (var p = new Play())
+			{
+				p.Save.m_Level = 5;
+				Open(p, 4);
+				p.Tap("General_Play");
+				p.Tap("General_Play");
+				p.Run("drag 772 375 772 375", "wait 1", "drag 772 375 772 375", "wait 1", "drag 512 375 512 375");
+				Assert.Equal(MiniGameShared.Difficulty.Hard, Find<NaughtyOrNiceScene>().m_CurrentDifficulty);
+				var planned = All<NNItem>().GroupBy(n => n.itemType).ToDictionary(g => g.Key, g => g.Count());
+				Assert.Equal(20, planned[NaughtyOrNiceScene.ItemType.GoodToy]);
+				Assert.Equal(7, planned[NaughtyOrNiceScene.ItemType.Bonus]);
+			}
+		}
+
+		[Fact]
 		public void CocoChaosServesTheRowTapped()
 		{
 			using (var p = new Play())
@@ -171,6 +188,7 @@ namespace Game.Tests
 				Assert.Equal(3, NaughtyOrNice(0, 2, 1));
 				Assert.Equal(2, NaughtyOrNice(3, 0, 1));
 				Assert.Equal(1, NaughtyOrNice(3, 3, 0));
+				Assert.Equal(1, NaughtyOrNice(4, 0, 0));        // misses in one frame past the three that end the game
 				// Red's Flight School: share of presents, one better under the best time.
 				Assert.Equal(5, FlightSchool(4, 4, 5));
 				Assert.Equal(4, FlightSchool(4, 4, 20));
@@ -205,6 +223,7 @@ namespace Game.Tests
 				Begin(p, practice: true);
 				PlayToResults(p);
 				Assert.True(p.Shows("Minigame_Practice"));
+				Assert.True(p.Shows("Minigame_Results_Score 0"));
 				Assert.Equal(bells, p.Save.m_bells);
 				Assert.Equal(xp, p.Save.m_total_xp);
 				Assert.Equal(locked, p.Save.MiniGameAvailable[(int)GameScript.minigames.RedsFlightSchool]);

@@ -130,6 +130,10 @@ namespace Game.Tests
 			down.Tap("OK");
 			down.Tap("BackButton"); // saves the store
 			Assert.Contains("game|clear|", PreviewLabs.PlayerPrefs.GetString("unsent_out"));
+			var offline = new Play(dir: down.Dir);     // started again the same day, the server still down
+			offline.Wait(1);
+			Assert.Contains("game|clear|", PreviewLabs.PlayerPrefs.GetString("unsent_out"));
+			Assert.False(PreviewLabs.PlayerPrefs.HasKey("unsent_"));  // kept for no earlier day
 			using (var p = new Play(server: true, dir: down.Dir))
 			{
 				p.Wait(1);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -61,10 +62,19 @@ namespace Game.Tests
 		[Fact]
 		public void NotificationsForABuildAToyAMiniGameLockAndLeavingTheGame()
 		{
-			using (var p = new Play(server: true))
+			string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+			Engine.PersistentDataPath = dir;
+			Directory.CreateDirectory(dir);
+			PUSH.STARTED = false;	// a new process: the saved buffer is read afresh
+			int later = PUSH.Get_Current_Time() + 3600;
+			PreviewLabs.PlayerPrefs.SetString("push_buffer", "note,Come back; soon," + later + ";tree,Your tree is ready!," + later + ";");
+			PreviewLabs.PlayerPrefs.Flush();
+			using (var p = new Play(server: true, dir: dir))
 			{
 				Seed(p, B(ElfHouse, -8, 0, 1), B(Workshop, 8, 0, 1), B(Hangar, 0, -10, 1));
 				p.ToVillage();
+				Assert.Contains("Your tree is ready!", Notes);	// kept from the last run past a text with a ';'
+
 				p.Tap("button_shop");
 				PickStoreItem(p);
 				p.Tap("button_accept");

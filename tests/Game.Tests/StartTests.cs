@@ -59,6 +59,9 @@ namespace Game.Tests
 				p.Game.Tap(437, 315);	// sound on/off box
 				p.Game.Tap(537, 245);	// a quarter along the music slider
 				Assert.False(p.GS.Audio.isPlaying);
+				foreach (var pos in GameUtil.getCurrentGUIPositions())
+					pos.style = null;	// a layout entry with no style drawn plain
+				p.Wait(0.1f);
 				p.Tap("BackButton");
 				Assert.True(p.Shows("Play"));
 				var s = OnDisk();
@@ -135,6 +138,10 @@ namespace Game.Tests
 			Prefs.SetString("savedata", "m_Level|3\nm_bells|777\n");
 			Prefs.SetString("savedataversion", "3");
 			Prefs.Flush();
+			string good = File.ReadAllText(Prefs.fileName);
+			Prefs.SetString("savedata", "m_bells|3\nPValue|5\nm_Level|2\n");	// throws half way: the backup is read
+			Prefs.Flush();
+			File.WriteAllText(Prefs.fileNameBackup, good);
 			using (var p = new Play(dir: dir))
 			{
 				Assert.Equal(3, p.Save.m_Level);

@@ -19,7 +19,7 @@ namespace Game.Tests
 			TryTheStore = "60b551ef-5c83-4ef1-9240-64251903620b", BobsConstruction = "91fd08f2-edd0-487e-ad2d-96ec3df30b3b",
 			LargeProject = "66145d39-da60-4123-9342-f0dd891b5d73", StarOnWorkshop = "b4bc0925-33c9-440b-8a72-983a65a62466",
 			Toymaker = "81dcb971-e36f-474d-ade5-c184e1ea269b", LostPresents = "afd394bb-1dd6-4ceb-8bab-5954761191c5",
-			NaughtyQuest = "c8905965-89c7-4d22-993e-ebc093e3b920";
+			NaughtyQuest = "c8905965-89c7-4d22-993e-ebc093e3b920", SantasList = "9c18738c-c205-487b-94f4-260330f92aa1";
 
 		/// <summary>A quest started as the quest menu's Yes starts it.</summary>
 		static void Started(Play p, string quest)
@@ -272,6 +272,7 @@ namespace Game.Tests
 				var snowball = Built(p, "snowball_house");
 				Assert.True(p.Shows("TUTORIAL_Welcome"));
 				Assert.True(snowball.GetComponentInChildren<villageNPC>().questIcon.activeSelf);
+				Assert.Same(snowball.gameObject, snowball.GetComponentInChildren<villageNPC>().parentBuilding);
 				TapWorld(p, snowball.transform.position);
 				Assert.True(p.Shows("Try Out the Store"));
 				TapAndWait(p, "YesButton");
@@ -294,6 +295,10 @@ namespace Game.Tests
 				TapAndWait(p, "YesButton");
 				Assert.Equal(QuestStatus.status.Started, p.GS.GetQuestStatus(BobsConstruction));
 				Assert.True(p.Shows("TUTORIAL_Tap_Move_Icon"));
+				// This hint's arrow (YesButton, index 2) is drawn mirrored; the buttons drawn after it are not.
+				UnityEngine.Object.FindObjectOfType<TutorialDialog>().GUIControls.m_Positions[2].x = 600;
+				p.Wait(0.1f);
+				Assert.Equal(20, GUI.LastFrame.Last(g => g.Text == "OKButton").Rect.x);
 			}
 		}
 
@@ -389,7 +394,7 @@ namespace Game.Tests
 		{
 			using (var p = new Play())
 			{
-				foreach (string q in new[] { Toymaker, NaughtyQuest, LostPresents, BobsConstruction, LargeProject })
+				foreach (string q in new[] { Toymaker, NaughtyQuest, LostPresents, BobsConstruction, LargeProject, SantasList })
 					Started(p, q);
 				VillageScript v = Enter(p);
 				Func<string, QuestStatus.status> status = p.GS.GetQuestStatus;
@@ -399,8 +404,12 @@ namespace Game.Tests
 				v.IncreaseQuestProgress(ws);
 				Assert.Equal(QuestStatus.status.Started, status(StarOnWorkshop));       // still under construction
 
+				Func<int> lists = () => UnityEngine.Object.FindObjectsOfType(typeof(villageNPC)).Count(n => n.name == "Santas_List(Clone)");
+				Assert.Equal(1, lists());
 				v.IncreaseQuestProgress(Teddy);
 				Assert.Equal(QuestStatus.status.Started, status(Toymaker));
+				p.Wait(0.5f);
+				Assert.Equal(1, lists());       // the house's resident, not a second one
 				v.IncreaseQuestProgress(Blocks);        // a collected toy's tool id
 				Assert.Equal(QuestStatus.status.Finished, status(Toymaker));
 
