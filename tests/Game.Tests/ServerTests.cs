@@ -130,14 +130,24 @@ namespace Game.Tests
 			down.Tap("OK");
 			down.Tap("BackButton"); // saves the store
 			Assert.Contains("game|clear|", PreviewLabs.PlayerPrefs.GetString("unsent_out"));
+			PreviewLabs.PlayerPrefs.SetString("dates", "10122026");      // an earlier day's messages, not sent yet
+			PreviewLabs.PlayerPrefs.SetString("dates_count", "0");
+			PreviewLabs.PlayerPrefs.SetString("unsent_10122026", "tap|old|5");
 			var offline = new Play(dir: down.Dir);     // started again the same day, the server still down
 			offline.Wait(1);
 			Assert.Contains("game|clear|", PreviewLabs.PlayerPrefs.GetString("unsent_out"));
 			Assert.False(PreviewLabs.PlayerPrefs.HasKey("unsent_"));  // kept for no earlier day
+			Assert.Equal("tap|old|5", PreviewLabs.PlayerPrefs.GetString("unsent_10122026"));
+			for (int i = 0; i <= METRIC.m.Max_Messages_Stored; i++)
+				METRIC.SEND("tap|" + i);
+			offline.Wait(1);
+			Assert.Contains("game|clear|", PreviewLabs.PlayerPrefs.GetString("unsent_out"));
 			using (var p = new Play(server: true, dir: down.Dir))
 			{
-				p.Wait(1);
+				p.Wait(5);
 				Assert.Contains("game|clear", p.Game.Server.Events.Select(e => e.Value));
+				Assert.Contains("tap|old", p.Game.Server.Events.Select(e => e.Value));
+				Assert.False(PreviewLabs.PlayerPrefs.HasKey("unsent_10122026"));
 				Assert.Equal("", PreviewLabs.PlayerPrefs.GetString("unsent_out"));
 			}
 		}
