@@ -126,13 +126,7 @@ public class Metrics : MonoBehaviour
                     }
                     else
                     {
-                        // A failed send is tried again until the attempts run out.
-                        int attempts;
-                        do
-                        {
-                            attempts = Connection_Attempts;
-                            yield return sendFromBuffer(unsent_message);
-                        } while (Connection_Attempts > attempts);
+                        yield return sendFromBuffer(unsent_message);
 
                         if (UNABLE_TO_CONNECT)
                         {
@@ -235,12 +229,7 @@ public class Metrics : MonoBehaviour
             }
             else
             {
-                int attempts;
-                do
-                {
-                    attempts = Connection_Attempts;
-                    yield return sendFromBuffer(unsent_message);
-                } while (Connection_Attempts > attempts);
+                yield return sendFromBuffer(unsent_message);
 
                 if (UNABLE_TO_CONNECT)
                 {
@@ -269,7 +258,7 @@ public class Metrics : MonoBehaviour
 
     /// <summary>
     /// An entry with no '|' is skipped. This includes the single empty string produced by splitting
-    /// an empty buffer.
+    /// an empty buffer. A failed send is tried again until the attempts run out.
     /// </summary>
     public IEnumerator sendFromBuffer(string data)
     {
@@ -280,7 +269,12 @@ public class Metrics : MonoBehaviour
         }
         string value = string.Join("|", send_data, 0, send_data.Length - 1);
         string timestamp = send_data[send_data.Length - 1];
-        yield return send(value, timestamp, true);
+        int attempts;
+        do
+        {
+            attempts = Connection_Attempts;
+            yield return send(value, timestamp, true);
+        } while (Connection_Attempts > attempts);
     }
 
     /// <summary>
