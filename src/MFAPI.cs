@@ -15,17 +15,17 @@ public class MFAPI : MonoBehaviour
 	{
 		if (MFAPI._instance == null)
 		{
-			GameObject gameObject = GameObject.Find("MFAPI");
-			if (gameObject)
+			GameObject existing = GameObject.Find("MFAPI");
+			if (existing)
 			{
-				MFAPI._instance = gameObject.GetComponent<MFAPI>();
+				MFAPI._instance = existing.GetComponent<MFAPI>();
 			}
 			else
 			{
-				GameObject gameObject2 = (GameObject)Resources.Load("Extras/MFAPI", typeof(GameObject));
-				GameObject gameObject3 = UnityEngine.Object.Instantiate(gameObject2) as GameObject;
-				gameObject3.name = "MFAPI";
-				MFAPI._instance = gameObject3.GetComponent<MFAPI>();
+				GameObject prefab = (GameObject)Resources.Load("Extras/MFAPI", typeof(GameObject));
+				GameObject instance = UnityEngine.Object.Instantiate(prefab) as GameObject;
+				instance.name = "MFAPI";
+				MFAPI._instance = instance.GetComponent<MFAPI>();
 			}
 		}
 		return MFAPI._instance;
@@ -73,7 +73,7 @@ public class MFAPI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Expects "url|token". With fewer than two parts, array[1] throws, and any parts after the
+	/// Expects "url|token". With fewer than two parts, parts[1] throws, and any parts after the
 	/// token are dropped.
 	/// </summary>
 	public void Initialize(string UrlAndToken)
@@ -82,12 +82,12 @@ public class MFAPI : MonoBehaviour
 		{
 			"enter Initialize"
 		});
-		string[] array = UrlAndToken.Split(new char[]
+		string[] parts = UrlAndToken.Split(new char[]
 		{
 			'|'
 		});
-		this.url = array[0];
-		this.accessToken = array[1];
+		this.url = parts[0];
+		this.accessToken = parts[1];
 		// Ready becomes true only here.
 		this.ready = true;
 		Application.ExternalCall("LogOnBrowser", new object[]
@@ -120,35 +120,35 @@ public class MFAPI : MonoBehaviour
 	/// </summary>
 	public void Post(string message, Dictionary<string, object> bodyParams, MFAPI.ResponseDelegate res, MFAPI.ResponseDelegate fail)
 	{
-		Dictionary<string, object> dictionary = this.emptyMessage();
-		Dictionary<string, object> dictionary2 = (Dictionary<string, object>)dictionary["body"];
-		dictionary2["_t"] = message;
-		foreach (KeyValuePair<string, object> keyValuePair in bodyParams)
+		Dictionary<string, object> envelope = this.emptyMessage();
+		Dictionary<string, object> body = (Dictionary<string, object>)envelope["body"];
+		body["_t"] = message;
+		foreach (KeyValuePair<string, object> param in bodyParams)
 		{
-			dictionary2[keyValuePair.Key] = keyValuePair.Value;
+			body[param.Key] = param.Value;
 		}
-		string value = MiniJSON.Json.Serialize(dictionary);
+		string json = MiniJSON.Json.Serialize(envelope);
 		HTTPRequest httprequest = HTTPRequest.requestWithURL(this.url);
 		if (res != null)
 		{
 			httprequest.funcFinishCallback = delegate(WWW www)
 			{
-				MFAPIResponse obj = new MFAPIResponse(www);
-				res(obj);
+				MFAPIResponse response = new MFAPIResponse(www);
+				res(response);
 			};
 		}
 		if (fail != null)
 		{
 			httprequest.funcFailCallback = delegate(WWW www)
 			{
-				MFAPIResponse obj = new MFAPIResponse(www);
-				fail(obj);
+				MFAPIResponse response = new MFAPIResponse(www);
+				fail(response);
 			};
 		}
-		Dictionary<string, string> dictionary3 = new Dictionary<string, string>();
-		dictionary3["json"] = value;
+		Dictionary<string, string> form = new Dictionary<string, string>();
+		form["json"] = json;
 		// The whole envelope is sent as a single form field named "json".
-		httprequest.POST(dictionary3);
+		httprequest.POST(form);
 	}
 
 	public void Post(string message, Dictionary<string, object> bodyParams, MFAPI.ResponseDelegate res)
