@@ -67,11 +67,11 @@ public class Player : MonoBehaviour
     
     Model.transform.rotation = Quaternion.Euler(Angles);
     
-    bool Input = false;
+    bool SpaceHeld = false;
     if (!LostControl)
-      Input = UnityEngine.Input.GetKey(KeyCode.Space);
+      SpaceHeld = Input.GetKey(KeyCode.Space);
     
-    if (Game.touchDrag || Input || ForcePushDown)
+    if (Game.touchDrag || SpaceHeld || ForcePushDown)
     {
       GetComponent<ConstantForce>().force = new Vector3(GetComponent<ConstantForce>().force.x, -TapDownwardForce, GetComponent<ConstantForce>().force.z);
     }
@@ -98,16 +98,15 @@ public class Player : MonoBehaviour
       }
     }
     
-    Trails[0].emit = ActiveTrail == 1 ? true : false;
-    Trails[1].emit = ActiveTrail == 2 ? true : false;
+    Trails[0].emit = ActiveTrail == 1;
+    Trails[1].emit = ActiveTrail == 2;
     
-    // Despite its name this is the x gap to the end zone; zero or less means the player has passed
-    // it.
-    float DeltaZ = Vector3.Dot(Logic.LevelEndZone.transform.position, Vector3.right) - Vector3.Dot(transform.position, Vector3.right);
+    // The x gap to the end zone; zero or less means the player has passed it.
+    float DeltaX = Vector3.Dot(Logic.LevelEndZone.transform.position, Vector3.right) - Vector3.Dot(transform.position, Vector3.right);
     
     // Runs every physics step past the line, but HitEndZone makes the body kinematic, so the early
     // return stops repeats.
-    if (DeltaZ <= 0)
+    if (DeltaX <= 0)
     {
       HitEndZone();
     }

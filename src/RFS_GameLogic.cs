@@ -180,8 +180,7 @@ public class RFS_GameLogic : MiniGameBase
       
       if (m_RoundOverDelay > 0)
       {
-        string AnnouncementText = L("RFS_Done");
-        GameUtil.DrawControl(Controls.CenteredAnnouncement, AnnouncementText);
+        GameUtil.DrawControl(Controls.CenteredAnnouncement, L("RFS_Done"));
       }
       else
       {
@@ -189,8 +188,8 @@ public class RFS_GameLogic : MiniGameBase
         Saved_Timer_Value = (float)(System.DateTime.Now - StartTime).TotalSeconds;
       }
 
-      GUIStyle Score = m_GameScript.textStyle;
-      Score.normal.textColor = Color.white;
+      GUIStyle TextStyle = m_GameScript.textStyle;
+      TextStyle.normal.textColor = Color.white;
       Rect TimerPosition = new Rect(Screen.width/2.0f + 50, 0, 100, 100);
       // Builds tens, units and tenths digits; e.g. 23.47 s gives 2, 3, 4 and shows "23.4". Times
       // of 100 s or more give a two-digit Tens.
@@ -225,14 +224,14 @@ public class RFS_GameLogic : MiniGameBase
         TheString += ".0";
       }
 
-      GUI.Label(TimerPosition, TheString, Score);
+      GUI.Label(TimerPosition, TheString, TextStyle);
 
       Rect CounterPosition = new Rect(Screen.width/2.0f - 100, 0, 100, 100);
 
       string Counter = string.Empty;
 
       // Same digit split for the "collected / total" counter; e.g. 7 of 12 shows "7 / 12".
-      Tens = (int)(ItemsCollected / 10);
+      Tens = ItemsCollected / 10;
       Seconds = (ItemsCollected) - Tens * 10;
 
       if (Tens > 0)
@@ -255,7 +254,7 @@ public class RFS_GameLogic : MiniGameBase
 
       Counter += " / ";
       
-      Tens = (int)(TotalItems / 10);
+      Tens = TotalItems / 10;
       Seconds = (TotalItems) - Tens * 10;
 
       if (Tens > 0)
@@ -276,7 +275,7 @@ public class RFS_GameLogic : MiniGameBase
         Counter += "0";
       }      
 
-      GUI.Label(CounterPosition, Counter, Score);
+      GUI.Label(CounterPosition, Counter, TextStyle);
       
       Rect DukeS_Rect = new Rect(Screen.width/2.0f - 150, 0, 32, 32);
       GUI.Label(DukeS_Rect,counter_icon_texture);
@@ -433,11 +432,11 @@ public class RFS_GameLogic : MiniGameBase
     // With zero presents this is NaN, which matches no branch and gives 1.
     float ItemPercentage = (float)ItemsCollected / (float)TotalItems;
     // Measured now, so calling it later gives a longer time than the finish.
-    float Time = (float)(System.DateTime.Now - StartTime).TotalSeconds;
+    float ElapsedTime = (float)(System.DateTime.Now - StartTime).TotalSeconds;
     
     if (ItemPercentage == 1.0f)
     {
-      if (Time < ScoreTable.BestTime)
+      if (ElapsedTime < ScoreTable.BestTime)
       {
         Score = 5;
       }
@@ -448,7 +447,7 @@ public class RFS_GameLogic : MiniGameBase
     }
     else if (ItemPercentage > 0.75f)
     {
-      if (Time < ScoreTable.BestTime)
+      if (ElapsedTime < ScoreTable.BestTime)
       {
         Score = 4;
       }
@@ -459,7 +458,7 @@ public class RFS_GameLogic : MiniGameBase
     }
     else if (ItemPercentage > 0.5f)
     {
-      if (Time < ScoreTable.BestTime)
+      if (ElapsedTime < ScoreTable.BestTime)
       {
         Score = 3;
       }
