@@ -38,7 +38,7 @@ public class Metrics : MonoBehaviour
 
     IEnumerator Start()
     {
-        DontDestroyOnLoad(this.gameObject);
+        DontDestroyOnLoad(gameObject);
         // This must be set before SendJSON is started through METRIC.m below.
         METRIC.m = this;
         PUSH.RUN();
@@ -455,20 +455,20 @@ public class Metrics : MonoBehaviour
             Debug.Log("SendJSON error " + www.error);
 
             //If there is no error parse the JSON string into Unity
-            string jsonArr = www.text;
-            Debug.Log(jsonArr);
+            string responseText = www.text;
+            Debug.Log(responseText);
 
             // The value is read as the text between the first and second quote after the key. For
             // example, "mediaUrl":"abc",... splits into "", "abc" and the rest.
             string keyName = "\"mediaUrl\":";
-            int keyIndex = jsonArr.IndexOf(keyName);
-            string[] parts = jsonArr.Substring(keyIndex + keyName.Length).Split(new char[] { '"' }, 3);
+            int keyIndex = responseText.IndexOf(keyName);
+            string[] parts = responseText.Substring(keyIndex + keyName.Length).Split(new char[] { '"' }, 3);
             GarraRo.PictureURL = parts[1];
             Debug.Log("Ad picture URL: " + GarraRo.PictureURL);
 
             keyName = "\"linkUrl\":";
-            keyIndex = jsonArr.IndexOf(keyName);
-            parts = jsonArr.Substring(keyIndex + keyName.Length).Split(new char[] { '"' }, 3);
+            keyIndex = responseText.IndexOf(keyName);
+            parts = responseText.Substring(keyIndex + keyName.Length).Split(new char[] { '"' }, 3);
             GarraRo.LinkURL = parts[1];
 
         WWW pictureWWW = new WWW(GarraRo.PictureURL);

@@ -88,21 +88,21 @@ public class MiniGameShared
 
 		foreach (SubCategory miniGame in RewardBracket)
 		{
-			string newDifficulty = string.Empty;
+			string difficultyID = string.Empty;
 			switch ( difficulty )
 			{
 			case Difficulty.Easy:
-				newDifficulty = "02fe62ca-a662-4c58-95fa-1f17ade56b1e";
+				difficultyID = "02fe62ca-a662-4c58-95fa-1f17ade56b1e";
 				break;
 			case Difficulty.Medium:
-				newDifficulty = "78da720d-d4ae-4784-bd9a-0f2fb21edff9";
+				difficultyID = "78da720d-d4ae-4784-bd9a-0f2fb21edff9";
 				break;
 			case Difficulty.Hard:
-				newDifficulty = "3e295b38-adfb-4148-814d-cfef83d636aa";
+				difficultyID = "3e295b38-adfb-4148-814d-cfef83d636aa";
 				break;
 			}
 
-			if(miniGame.GetProp ("Difficulty") != newDifficulty)
+			if(miniGame.GetProp ("Difficulty") != difficultyID)
 			{
 				continue;
 			}
@@ -184,7 +184,7 @@ public class MiniGameShared
 			
 			// Share of the lock already served, e.g. 15 of 60 minutes left gives 75%. A lock time
 			// under one minute gives a zero divisor.
-			float value = 1.0f - (float)((float)timeleft.TotalSeconds / (float)new TimeSpan(0, (int) lockedMinutes, 0).TotalSeconds);
+			float value = 1.0f - (float)timeleft.TotalSeconds / (float)new TimeSpan(0, (int) lockedMinutes, 0).TotalSeconds;
 			string ProgressBarText = value.ToString("0%");
 			
 			// Clipping the full-width texture to a group of width * value shows the bar partly

@@ -81,7 +81,7 @@ public static class PUSH  {
 		DeviceClearNotifications ();
 		
 		
-		string NewMetricString = string.Empty;
+		string NewBufferString = string.Empty;
 		int timeforEntry = 0;
 
 		Dictionary<string, KeyValuePair<string, int>> NewBuffer = 
@@ -89,7 +89,7 @@ public static class PUSH  {
 
 		Dictionary<string, KeyValuePair<string, int>> NewBufferDroidHack = null;
 
-		if(isDroidRescheduleHack == true )
+		if(isDroidRescheduleHack)
 		{
 			NewBufferDroidHack = new Dictionary<string, KeyValuePair<string, int>>();
 		}
@@ -109,7 +109,7 @@ public static class PUSH  {
 				NewBuffer.Add(element.Key, element.Value);
 				// Saved as "key,text,time;" per entry. Text holding a comma or semicolon would
 				// split wrongly when RUN reads it back.
-				NewMetricString += element.Key+","+element.Value.Key+","+element.Value.Value.ToString()+";";
+				NewBufferString += element.Key+","+element.Value.Key+","+element.Value.Value.ToString()+";";
 			}
 		}
 		
@@ -133,14 +133,13 @@ public static class PUSH  {
 			SendBuffer = NewBuffer;
 		}
 		
-		PlayerPrefs.SetString ("push_buffer", NewMetricString);
+		PlayerPrefs.SetString ("push_buffer", NewBufferString);
 	}
 	
 	public static int Get_Current_Time()
 	{
 		// Seconds since ReferenceTime, truncated to int.
-		int time = (int) (DateTime.Now - ReferenceTime).TotalSeconds;
-		return time;
+		return (int) (DateTime.Now - ReferenceTime).TotalSeconds;
 	}
 	
 	public static void SetLastToySentTime ()
@@ -167,13 +166,13 @@ public static class PUSH  {
 		int parsedTime = 0;
 
 		
-		string metric_string = PlayerPrefs.GetString ("push_buffer", string.Empty);
-		string[] triplets  = metric_string.Split (';');
+		string buffer_string = PlayerPrefs.GetString ("push_buffer", string.Empty);
+		string[] triplets  = buffer_string.Split (';');
 		SendBuffer = new Dictionary<string, KeyValuePair<string, int>>();
 		
 		foreach( string notification in triplets)
 		{
-			if(string.IsNullOrEmpty(notification) == true )
+			if(string.IsNullOrEmpty(notification))
 				continue;
 			
 			fields = notification.Split (',');
@@ -203,7 +202,7 @@ public static class PUSH  {
 		
 		int currentTime = Get_Current_Time ();
 		
-		string NewMetricString = string.Empty;
+		string NewBufferString = string.Empty;
 		int timeforEntry = 0;
 		
 		foreach( KeyValuePair<string, KeyValuePair<string, int>> element in SendBuffer)
@@ -212,11 +211,11 @@ public static class PUSH  {
 			
 			if( timeforEntry > 0 )
 			{
-				NewMetricString += element.Key+","+element.Value.Key+","+element.Value.Value.ToString()+";";
+				NewBufferString += element.Key+","+element.Value.Key+","+element.Value.Value.ToString()+";";
 			}
 		}
 		
-		PlayerPrefs.SetString ("push_buffer", NewMetricString);
+		PlayerPrefs.SetString ("push_buffer", NewBufferString);
 		STARTED = false;
 	}
 	
