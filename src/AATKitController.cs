@@ -27,7 +27,7 @@ public class AATKitController : MonoBehaviour
 		{
 			DontDestroyCalled = true;
 			DontDestroyOnLoad(this);
-			AATKitController._instance = this;
+			_instance = this;
 		}
 	}	
 	private bool DontDestroyCalled;

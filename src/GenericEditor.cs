@@ -210,8 +210,7 @@ public class GenericEditor : MonoBehaviour {
 					foreach (LayoutItemData item in subCategory.Items) {
 						// The first value for a property name wins; later duplicates within the
 						// same item are dropped.
-						if(subCat.m_Dict.ContainsKey(item.LayoutItemName)) {
-						} else {
+						if(!subCat.m_Dict.ContainsKey(item.LayoutItemName)) {
 							subCat.m_Dict.Add( item.LayoutItemName , item.Data );
 						}						
 					}

@@ -155,7 +155,7 @@ public class QuestMenu : MonoBehaviour
 			
 			for(int x = 0; x < QuestObjectives.Count; ++x)
 			{
-				SubCategory QuestObjective = QuestObjectives[x] as SubCategory;
+				SubCategory QuestObjective = QuestObjectives[x];
 				
 				switch(m_QuestType)
 				{
@@ -390,6 +390,6 @@ public class QuestMenu : MonoBehaviour
 		// Returns the village to the state that Start switched away from before this object is
 		// destroyed.
 		m_VillageScript.changeVillageState(VillageScript.villageStates.playing);
-		Destroy(this.gameObject);
+		Destroy(gameObject);
 	}
 }
