@@ -102,7 +102,7 @@ public sealed class GameUtil{
 	
 	public static T GetSingleInstanceOfClass<T>(ref T pointer) where T : UnityEngine.Object{
 		try{
-			if( (T)pointer == null ){
+			if( pointer == null ){
 				pointer = UnityEngine.Object.FindObjectOfType(typeof(T)) as T;
 				if( pointer == null ){
 					GameUtil.WriteFile("Failed to get pointer to static: " + typeof(T).ToString());
@@ -113,7 +113,7 @@ public sealed class GameUtil{
 			GameUtil.WriteFile("Failed to get pointer to static: " + typeof(T).ToString() + "\r\nStack Trace: " + e.StackTrace );
 		}
 		
-		return (T)pointer;
+		return pointer;
 	}	
 	
 	//SLOW!!! only use when you need to cache the reference
@@ -132,10 +132,10 @@ public sealed class GameUtil{
 		// Appends to a fixed path on the C: drive; where that path can't be written the failure is
 		// only logged.
 		try{
-			StreamWriter sr = new StreamWriter("c:\\fatal_error_debug.txt", true);
-			sr.WriteLine(DateTime.Now.ToShortTimeString() + ": " + text);
-			sr.Flush();
-			sr.Close();
+			StreamWriter writer = new StreamWriter("c:\\fatal_error_debug.txt", true);
+			writer.WriteLine(DateTime.Now.ToShortTimeString() + ": " + text);
+			writer.Flush();
+			writer.Close();
 		}
 		catch( Exception e ){
 			Debug.Log(e);
@@ -161,8 +161,8 @@ public sealed class GameUtil{
 		
 		// Frame 2 is the caller of PrintVars; Substring(6) drops the leading "  at " text of the
 		// frame line. A frame without "(" makes Remove throw.
-		var strs = Environment.StackTrace.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
-		var caller = strs[2];
+		var stackLines = Environment.StackTrace.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+		var caller = stackLines[2];
 		caller = caller.Substring(6);
 		caller = caller.Remove(caller.IndexOf("("));
 		
@@ -304,8 +304,8 @@ public sealed class GameUtil{
 		} else {
 			// With no explicit size, the control sizes itself to its image, else to the style's
 			// background texture, else to 0.
-			rect.width = (int)(textImage ? textImage.width : useStyle ?
-				(tempStyle.normal.background ? tempStyle.normal.background.width : 0) : 0);
+			rect.width = textImage ? textImage.width : useStyle ?
+				(tempStyle.normal.background ? tempStyle.normal.background.width : 0) : 0;
 		}
 		
 		if (pos.stretchHeight) {
@@ -317,8 +317,8 @@ public sealed class GameUtil{
 		else if (pos.height > 0)
 			rect.height = pos.height;
 		else {
-			rect.height = (int)(textImage ? textImage.height : useStyle ?
-			(tempStyle.normal.background ? tempStyle.normal.background.height : 0) : 0);
+			rect.height = textImage ? textImage.height : useStyle ?
+			(tempStyle.normal.background ? tempStyle.normal.background.height : 0) : 0;
 		}
 		#endregion
 		
@@ -396,21 +396,21 @@ public sealed class GameUtil{
 		// Saved before the matrix is restored below, so m_LastRect can be mapped into screen
 		// space.
 		m_LastMatrix =  GUI.matrix;
-		// Despite the name, useSmallFace picks the larger font and size. ForceTextSize 2 forces it
+		// useBigFace picks the larger font and size. ForceTextSize 2 forces it
 		// on, 1 forces it off, 0 follows m_MobilePhoneBig; SetControlPrefab resets it to 0.
-		var useSmallFace = m_MobilePhoneBig;
+		var useBigFace = m_MobilePhoneBig;
 		if (ForceTextSize > 0)
-			useSmallFace = ForceTextSize == 2 ? true : false;
+			useBigFace = ForceTextSize == 2;
 		switch(pos.fontSize){
 		case GUIPosition.font_sizes.Normal:
-			tempStyle.font = useSmallFace ? m_GameScript.m_MedFont : m_GameScript.m_SmallFont;
+			tempStyle.font = useBigFace ? m_GameScript.m_MedFont : m_GameScript.m_SmallFont;
 			// Sizes follow butScale; with butScale 1.5 a Normal control is 42 on a big phone and
 			// 21 otherwise.
-			tempStyle.fontSize = useSmallFace ? (int)(28 * m_GameScript.butScale) : (int)(14 * m_GameScript.butScale);
+			tempStyle.fontSize = useBigFace ? (int)(28 * m_GameScript.butScale) : (int)(14 * m_GameScript.butScale);
 			break;
 		case GUIPosition.font_sizes.Large:
-			tempStyle.font = useSmallFace ? m_GameScript.m_BigFont : m_GameScript.m_MedFont;
-			tempStyle.fontSize = useSmallFace ? (int)(56 * m_GameScript.butScale) : (int)(28 * m_GameScript.butScale);
+			tempStyle.font = useBigFace ? m_GameScript.m_BigFont : m_GameScript.m_MedFont;
+			tempStyle.fontSize = useBigFace ? (int)(56 * m_GameScript.butScale) : (int)(28 * m_GameScript.butScale);
 			break;
 		}
 		
@@ -473,7 +473,7 @@ public sealed class GameUtil{
 			pos.text = GUI.TextField(rect, text, tempStyle);
 		break;
 		case ControlType.PasswordTextField:
-			pos.text = GUI.PasswordField(rect, text, "*"[0], tempStyle);
+			pos.text = GUI.PasswordField(rect, text, '*', tempStyle);
 		break;
 		}
 		
