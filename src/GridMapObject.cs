@@ -479,10 +479,10 @@ public class GridMapObject : MonoBehaviour
         this.Tappable_Object.parent = this.transform;
         this.Tappable_Object.localPosition = Vector3.zero;
         this.Tappable_Object.localRotation = Quaternion.identity;
-        string curLevel = GenericEditor.GetItemProperty ("Group_GrandTreeExpTable:Level:" + this.tappableRank, "Experience Required for Next Level");
+        string expRequired = GenericEditor.GetItemProperty ("Group_GrandTreeExpTable:Level:" + this.tappableRank, "Experience Required for Next Level");
         // This looks up the experience threshold for the current rank. If the lookup fails to
         // parse, the threshold becomes 0 and any gained experience passes it.
-        Int32.TryParse(curLevel, out this.tappableExpNext);
+        Int32.TryParse(expRequired, out this.tappableExpNext);
     }
 
     public IEnumerator TapShake()		// Shake back and forth until tapped to mark it as tappable.
@@ -497,8 +497,6 @@ public class GridMapObject : MonoBehaviour
                 float_index = 2;
                 break;
         }
-        Vector3 posn = this.transform.position;
-        posn.y += 7.0f;
         floater = village.createFloatIcon(false, this.gameObject, transform.position, village.icon_tappable[float_index], 0.5f, null, 0, 3000);
         // Buildings with several rank prefabs just wait for the tap without rocking.
         if (this.tappableRankPrefabs.Length > 1)    //sweep it away then instantiate a new one..
@@ -510,8 +508,8 @@ public class GridMapObject : MonoBehaviour
         }
         else
         {
-            Single mod = 1.5f;
-            Single cur_x = 0.0f;
+            float mod = 1.5f;
+            float cur_x = 0.0f;
             while (TAP_SHAKE)
             {
                 // The angle moves in 1.5 degree steps, and ±9 is reached exactly after 6 steps.
@@ -549,10 +547,10 @@ public class GridMapObject : MonoBehaviour
         if (miniGame_level < village.icon_mini_game.Length)
         {
             DateTime parsedDate;
-            int ii = gs.getMiniFromLevel(miniGame_level);
+            int miniGameIndex = gs.getMiniFromLevel(miniGame_level);
             // If parsing fails, parsedDate stays at DateTime.MinValue, so the difference is
             // negative and the icon is shown.
-            DateTime.TryParse(gs.m_SaveData.MiniGameAvailable[ii], out parsedDate);
+            DateTime.TryParse(gs.m_SaveData.MiniGameAvailable[miniGameIndex], out parsedDate);
             
             TimeSpan dif = parsedDate - DateTime.Now;
             // The game is treated as available when its time is less than one second in the
@@ -574,8 +572,6 @@ public class GridMapObject : MonoBehaviour
         {
             if (floater == null && village.icon_mini_game[miniGame_level] != null)
             {
-                Vector3 posn = this.transform.position;
-                posn.y += 7.0f;
                 floater = village.createFloatIcon(false, this.gameObject, transform.position, village.icon_mini_game[miniGame_level], 0.5f, null, 0, 3000);
             }
         }
@@ -947,8 +943,8 @@ public class GridMapObject : MonoBehaviour
         {
             this.setupNPCs();
             // This compares the saved angle with the quaternion's y component, not an Euler angle.
-            Rotated = !(this.StartRotation == village.placing.transform.rotation.y);
-            Moved = !(this.StartPosition == village.placing.transform.position);
+            Rotated = this.StartRotation != village.placing.transform.rotation.y;
+            Moved = this.StartPosition != village.placing.transform.position;
         }
         switch (state)
         {
@@ -1028,7 +1024,7 @@ public class GridMapObject : MonoBehaviour
 
     public MeshRenderer getPlacingMesh()
     {
-        MeshRenderer x = null;
+        MeshRenderer meshRenderer = null;
         GameObject obj;
         if (constructObj != null)
         {
@@ -1038,23 +1034,23 @@ public class GridMapObject : MonoBehaviour
         {
             obj = gameObject;
         }
-        x = obj.GetComponent(typeof(MeshRenderer)) as MeshRenderer;
-        if (x == null)
+        meshRenderer = obj.GetComponent(typeof(MeshRenderer)) as MeshRenderer;
+        if (meshRenderer == null)
         {
             // A child mesh is used as a fallback when the root has no MeshRenderer.
-            x = obj.GetComponentInChildren(typeof(MeshRenderer)) as MeshRenderer;
-            if (x == null)
+            meshRenderer = obj.GetComponentInChildren(typeof(MeshRenderer)) as MeshRenderer;
+            if (meshRenderer == null)
             {
                 Debug.Log("warning, placed object as no Mesh component, so cant tint it");
                 return null;
             }
         }
         // Reading .material instantiates a per-object material copy.
-        if (x.material.HasProperty("_Color"))
+        if (meshRenderer.material.HasProperty("_Color"))
         {
-            matColor = x.material.color;
+            matColor = meshRenderer.material.color;
         }
-        return x;
+        return meshRenderer;
     }
 
 }
