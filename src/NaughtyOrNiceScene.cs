@@ -166,7 +166,7 @@ public class NaughtyOrNiceScene : MiniGameBase
         int index = 0;
         int pipeDifference = 5;
         Debug.Log("Number Funels : " + this.numberFunnels);
-        int tmpLen = funnelList.Count;
+        int funnelPrefabCount = funnelList.Count;
         // Old droppers are removed first so a new round does not stack funnels from the previous
         // difficulty.
         DestroyToyDroppers();
@@ -177,16 +177,16 @@ public class NaughtyOrNiceScene : MiniGameBase
         {
                 // Prefabs are reused round-robin when there are more funnels than funnel prefabs;
                 // an empty funnelList makes the modulo throw.
-                GameObject tmpgo = (GameObject)GameObject.Instantiate(funnelList[i % tmpLen]);
+                GameObject funnel = (GameObject)GameObject.Instantiate(funnelList[i % funnelPrefabCount]);
 			// Funnels are centred on x = 0 and spaced pipeDifference apart; with 5 funnels:
 			// Round(25/2 - 5/2) = Round(12 - 2) = 10, so x runs -10, -5, 0, 5, 10. The divisions
 			// are integer divisions, so odd products lose their half.
-			tmpgo.transform.position = new Vector3( index -Mathf.Round((numberFunnels * pipeDifference)/2 - (pipeDifference/2)) +( pipeDifference *i), height, 0);
+			funnel.transform.position = new Vector3( index -Mathf.Round((numberFunnels * pipeDifference)/2 - (pipeDifference/2)) +( pipeDifference *i), height, 0);
                 // DestroyToyDroppers finds droppers by this exact name, numbered from 1 with no
                 // gaps, so the naming and that lookup must stay in step.
-                tmpgo.name = "ToyDropper" + (i + 1);
-                tmpgo.transform.Rotate(Vector3.up, 90);
-                _toyDropperList.Add(tmpgo);
+                funnel.name = "ToyDropper" + (i + 1);
+                funnel.transform.Rotate(Vector3.up, 90);
+                _toyDropperList.Add(funnel);
 		}
     }
    
@@ -791,27 +791,27 @@ public class NaughtyOrNiceScene : MiniGameBase
 		IntroHowToPlayMenuActive = false;
         IntroShowingDifficulty = true;
 
-        MinigameDifficulty m1 = new MinigameDifficulty();
+        MinigameDifficulty difficultySetup = new MinigameDifficulty();
         
-        m1.GameName = L("NN_Game_Name");
-        m1.CallbackObjectName = this.gameObject.name;
+        difficultySetup.GameName = L("NN_Game_Name");
+        difficultySetup.CallbackObjectName = this.gameObject.name;
 
-        m1.difficulties = new DifficultyItem[3];
+        difficultySetup.difficulties = new DifficultyItem[3];
 
-        m1.difficulties[0] = new DifficultyItem();
-        m1.difficulties[0].Name = L("Minigame_Difficulty_Easy");
-        m1.difficulties[0].Desc = L("NN_Difficulty_Easy_Desc");
+        difficultySetup.difficulties[0] = new DifficultyItem();
+        difficultySetup.difficulties[0].Name = L("Minigame_Difficulty_Easy");
+        difficultySetup.difficulties[0].Desc = L("NN_Difficulty_Easy_Desc");
 
-        m1.difficulties[1] = new DifficultyItem();
-        m1.difficulties[1].Name = L("Minigame_Difficulty_Medium");
-        m1.difficulties[1].Desc = L("NN_Difficulty_Medium_Desc");
+        difficultySetup.difficulties[1] = new DifficultyItem();
+        difficultySetup.difficulties[1].Name = L("Minigame_Difficulty_Medium");
+        difficultySetup.difficulties[1].Desc = L("NN_Difficulty_Medium_Desc");
 
-        m1.difficulties[2] = new DifficultyItem();
-        m1.difficulties[2].Name = L("Minigame_Difficulty_Hard");
-        m1.difficulties[2].Desc = L("NN_Difficulty_Hard_Desc");
+        difficultySetup.difficulties[2] = new DifficultyItem();
+        difficultySetup.difficulties[2].Name = L("Minigame_Difficulty_Hard");
+        difficultySetup.difficulties[2].Desc = L("NN_Difficulty_Hard_Desc");
 
         GameObject go = (GameObject)Instantiate(m_StoreMenuPrefab);
-        go.SendMessage("Setup", m1);
+        go.SendMessage("Setup", difficultySetup);
     }
 
     
@@ -871,8 +871,7 @@ public class NaughtyOrNiceScene : MiniGameBase
         {
             if(m_NextRoundDelay > 0)
             {
-                string sec = string.Empty;
-                GameUtil.DrawControl(Controls.Popup_Text, sec);
+                GameUtil.DrawControl(Controls.Popup_Text, string.Empty);
             }
 
             if(m_StartRoundDuration > 0)
@@ -935,7 +934,7 @@ public class NaughtyOrNiceScene : MiniGameBase
         float extraScore = ((float)numBonusInTheBag / (float)tweak_numberBonusRewards[(int)m_CurrentDifficulty]);
 
         int score;
-        int maxnegativeScore = (int) Mathf.Max (negativeScore, highAccScore);
+        int maxnegativeScore = Mathf.Max (negativeScore, highAccScore);
         // The rating uses the worse of missed good toys and caught bad toys: 3 or more, 2 and 1
         // are graded, and none is gold.
         if (maxnegativeScore >= 3) {
@@ -976,12 +975,10 @@ public class NaughtyOrNiceScene : MiniGameBase
     }
 
     public void updatePipeCoolDown() {
-		string st = string.Empty;
 	  	// Only the funnels in use tick down; both timers are clamped at zero so the `<= 0` checks
 	  	// hold.
 	  	for (int i = 0; i < tweak_numFunnels[(int)m_CurrentDifficulty]; i++) {
 	    	pipeCoolDownTimer [i] = Mathf.Max (pipeCoolDownTimer [i] - Time.deltaTime, 0);  
-			st += pipeCoolDownTimer[i] + " --------";
 	  	}
 		pipeGlobalCoolDownTimer = Mathf.Max (pipeGlobalCoolDownTimer - Time.deltaTime, 0);
     }

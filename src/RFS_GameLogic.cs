@@ -116,25 +116,25 @@ public class RFS_GameLogic : MiniGameBase
     IntroHowToPlayMenuActive = false;
 
     IntroShowingDifficulty = true;
-    MinigameDifficulty pd = new MinigameDifficulty();
+    MinigameDifficulty difficultySetup = new MinigameDifficulty();
 
-    pd.GameName = L("RFS_Game_Name");
-    pd.CallbackObjectName = gameObject.name;
-    pd.difficulties = new DifficultyItem[3];
-    pd.difficulties[0] = new DifficultyItem();
-    pd.difficulties[0].Name = L("Minigame_Difficulty_Easy");
-    pd.difficulties[0].Desc = L("RFS_Difficulty_Easy_Desc");
+    difficultySetup.GameName = L("RFS_Game_Name");
+    difficultySetup.CallbackObjectName = gameObject.name;
+    difficultySetup.difficulties = new DifficultyItem[3];
+    difficultySetup.difficulties[0] = new DifficultyItem();
+    difficultySetup.difficulties[0].Name = L("Minigame_Difficulty_Easy");
+    difficultySetup.difficulties[0].Desc = L("RFS_Difficulty_Easy_Desc");
 
-    pd.difficulties[1] = new DifficultyItem();
-    pd.difficulties[1].Name = L("Minigame_Difficulty_Medium");
-    pd.difficulties[1].Desc = L("RFS_Difficulty_Medium_Desc");
+    difficultySetup.difficulties[1] = new DifficultyItem();
+    difficultySetup.difficulties[1].Name = L("Minigame_Difficulty_Medium");
+    difficultySetup.difficulties[1].Desc = L("RFS_Difficulty_Medium_Desc");
 
-    pd.difficulties[2] = new DifficultyItem();
-    pd.difficulties[2].Name = L("Minigame_Difficulty_Hard");
-    pd.difficulties[2].Desc = L("RFS_Difficulty_Hard_Desc");
+    difficultySetup.difficulties[2] = new DifficultyItem();
+    difficultySetup.difficulties[2].Name = L("Minigame_Difficulty_Hard");
+    difficultySetup.difficulties[2].Desc = L("RFS_Difficulty_Hard_Desc");
 
     GameObject prefab = Instantiate(m_StoreMenuPrefab) as GameObject;
-    prefab.SendMessage("Setup", pd);
+    prefab.SendMessage("Setup", difficultySetup);
   }
 
 	void Callback_StoreItemChosen(int idx)
