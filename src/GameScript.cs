@@ -366,8 +366,6 @@ public class GameScript : MonoBehaviour
 
     public void SetScalars()
     {
-        butScale = Screen.width / 960.0f;
-
         GameUtil.m_MobilePhoneBig = false;
         butScale = Screen.width / 960.0f;
         if (Screen.height >= 480) GameUtil.m_MobilePhoneBig = true;
@@ -416,7 +414,7 @@ public class GameScript : MonoBehaviour
             checkedForSmallTexture = true;
         }
         bool forceSmallTextures = true;
-        if (checkedForSmallTexture == false && forceSmallTextures == true) return;
+        if (checkedForSmallTexture == false && forceSmallTextures) return;
 
 
 		MeshRenderer[] children = obj.GetComponentsInChildren<MeshRenderer> ();
@@ -425,7 +423,7 @@ public class GameScript : MonoBehaviour
 				for (int i = 0; i < child.materials.Length; i++) {
 					Material mat = child.materials [i];
                     string matName = mat.mainTexture.name;
-                    if (checkedForSmallTexture == true || mat.mainTexture.width >= origTextSize)
+                    if (checkedForSmallTexture || mat.mainTexture.width >= origTextSize)
                     {
                         if (mat.mainTexture.width >= smallSize || mat.mainTexture.height >= smallSize)
                         {
@@ -447,7 +445,7 @@ public class GameScript : MonoBehaviour
 				for (int i = 0; i < child.materials.Length; i++) {
 					Material mat = child.materials [i];
 					string matName = mat.mainTexture.name;
-					if (checkedForSmallTexture == true) {
+					if (checkedForSmallTexture) {
 						if (mat.mainTexture.width >= smallSize || mat.mainTexture.height >= smallSize) {
 							// Load small texture instead
 							string smallPath = "smallTextures/" + matName;
@@ -560,9 +558,7 @@ public class GameScript : MonoBehaviour
     
     public void playGrumpkinMusic()
     {
-        AudioClip music = musicTrackGrumpkin;
-        
-        playMusic(music, 1.0f);
+        playMusic(musicTrackGrumpkin, 1.0f);
     }
 
     public void OnLevelWasLoaded(int level)
@@ -841,11 +837,11 @@ public class GameScript : MonoBehaviour
 
         if (ShowLevelUp)
         {
-           VillageScript village = FindObjectOfType(typeof(VillageScript)) as VillageScript;
+           VillageScript villageScript = FindObjectOfType(typeof(VillageScript)) as VillageScript;
 
-           if (village)
+           if (villageScript)
            {
-               village.ShowLevelUp = true;
+               villageScript.ShowLevelUp = true;
            }
         }
     }
@@ -898,7 +894,7 @@ public class GameScript : MonoBehaviour
         dragUpDown = 0;
         dragRotate = 0;
 
-        int nums = 0;
+        int dragTouchCount = 0;
         Vector2 pos0 = Vector2.zero,
                 delta0 = Vector2.zero;
         foreach (Touch touch in Input.touches)
@@ -928,7 +924,7 @@ public class GameScript : MonoBehaviour
             if (touch.phase == TouchPhase.Moved ||
                 touch.phase == TouchPhase.Stationary)
             {
-                if (nums == 0)
+                if (dragTouchCount == 0)
                 {
                     touchDrag = true;
                     touchDragPos = touch.position;
@@ -938,9 +934,9 @@ public class GameScript : MonoBehaviour
                     dragUpDown = touch.deltaPosition.y * scale;
                     dragRaw = new Vector3(touch.deltaPosition.x, touch.deltaPosition.y, 0.0f);
                 }
-                nums++;
+                dragTouchCount++;
 
-                if (nums == 2)
+                if (dragTouchCount == 2)
                 {
                     touchDrag = false; dragLeftRight = dragUpDown = 0.0f; dragRaw = Vector3.zero;
                     float oldDist = (touch.position - pos0).magnitude;
@@ -948,10 +944,10 @@ public class GameScript : MonoBehaviour
                     this.touchScaled = (curDist - oldDist) * tweak_touch_zoomSpeed;
                     touchScale = true;
 
-                    double rot_screen_rads;
+                    double rot_screen_degs;
                     Vector2 oldVect = (touch.position - pos0).normalized;
                     Vector2 newVect = (touch.position + touch.deltaPosition - (pos0 + delta0)).normalized;
-                    rot_screen_rads = Vector2.Angle(oldVect, newVect);
+                    rot_screen_degs = Vector2.Angle(oldVect, newVect);
                     Vector3 oldNorm = new Vector3(oldVect.x, oldVect.y, 0);
                     Vector3 newNorm = new Vector3(newVect.x, newVect.y, 0);
 
@@ -961,7 +957,7 @@ public class GameScript : MonoBehaviour
                     touchRot = true;
 
                     UnityEngine.Debug.Log("touchRot: " + touchRot);
-                    this.dragRotate = (float)(rot_screen_rads * tweak_touch_rotSpeed * Mathf.Deg2Rad);
+                    this.dragRotate = (float)(rot_screen_degs * tweak_touch_rotSpeed * Mathf.Deg2Rad);
                     UnityEngine.Debug.Log("dragRotate: " + dragRotate);
                     this.dragRotate *= Vector3.Cross(oldNorm, newNorm).z * 300;
                     UnityEngine.Debug.Log("dragRotate 2: " + dragRotate);
@@ -1158,14 +1154,14 @@ public class GameScript : MonoBehaviour
         sliderLoc.x += 150.0f / screenScale.x;
         sliderLoc.width = boxWid;
         //checkbox
-		bool oldON2 = m_SaveData.option_musicON;
+		bool wasOn = m_SaveData.option_musicON;
 		m_SaveData.option_musicON = GUI.Toggle (sliderLoc, m_SaveData.option_musicON, GUIContent.none, "Slider CheckBox");
         if (m_SaveData.option_musicON)
         {
             GUI.Box(sliderLoc, GUIContent.none, "Slider CheckBox2");
         }
         
-        if (oldON2 != m_SaveData.option_musicON)
+        if (wasOn != m_SaveData.option_musicON)
         {
             Debug.Log("option_musicON=  " + m_SaveData.option_musicON);
             playMenuSound(sfx_menuCheckBox, 1.0f);
@@ -1213,14 +1209,14 @@ public class GameScript : MonoBehaviour
         }
 
         sliderLoc.y = GameUtil.m_LastRect.y;
-        oldON2 = m_SaveData.option_soundON;
+        wasOn = m_SaveData.option_soundON;
         m_SaveData.option_soundON = GUI.Toggle(sliderLoc, m_SaveData.option_soundON, GUIContent.none, "Slider CheckBox");
         if (m_SaveData.option_soundON)
         {
             GUI.Box(sliderLoc, GUIContent.none, "Slider CheckBox2");
         }
         
-        if (oldON2 != m_SaveData.option_soundON)
+        if (wasOn != m_SaveData.option_soundON)
         {
             Debug.Log("option_soundON=  " + m_SaveData.option_soundON);
             playMenuSound(sfx_menuCheckBox, 1.0f);
@@ -1234,10 +1230,10 @@ public class GameScript : MonoBehaviour
             changeState(gameStates.mainMenu);
         }
 
-        OptionsControlIDs steamID = OptionsControlIDs.ClearVillage;
-        if (Screen.height >= 480) steamID = OptionsControlIDs.ClearVillage2;
+        OptionsControlIDs clearVillageID = OptionsControlIDs.ClearVillage;
+        if (Screen.height >= 480) clearVillageID = OptionsControlIDs.ClearVillage2;
 
-        if (ConfirmDialogState == 0 && GameUtil.DrawControl(steamID, vertOffset))
+        if (ConfirmDialogState == 0 && GameUtil.DrawControl(clearVillageID, vertOffset))
         {
             ConfirmDialogState = 2;
             PopupDialog.Open(GameUtil.GetString("Options_ResetVillage"), PopupDialog.Types.YesNo, this);
@@ -1608,11 +1604,11 @@ public class GameScript : MonoBehaviour
     bool checkEmail(string email)
     {
         string strRegex = @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
-        bool VarMatch = Regex.IsMatch(email, strRegex);
+        bool isMatch = Regex.IsMatch(email, strRegex);
 
         string strReplace = Regex.Replace(email, strRegex,string.Empty);
         
-        if (VarMatch && strReplace.Length == 0)
+        if (isMatch && strReplace.Length == 0)
         {
             return true;
         }
@@ -2030,7 +2026,7 @@ public class GameScript : MonoBehaviour
         if (m_SaveData.option_soundVol <= 0.0f) return null;
         
         GameObject sndObj = new GameObject("Temp (Sound)");
-        AudioSource _sfxAudio = sndObj.AddComponent<AudioSource>();
+        AudioSource sfxAudio = sndObj.AddComponent<AudioSource>();
         
         if (!parentObj && soundContainer != null)
         {
@@ -2038,15 +2034,15 @@ public class GameScript : MonoBehaviour
         }
         
         sndObj.name = "Temp (Sound) " + sound.name;
-        _sfxAudio.minDistance = 1.0f;
-        _sfxAudio.clip = sound;
+        sfxAudio.minDistance = 1.0f;
+        sfxAudio.clip = sound;
         sndObj.transform.position = pos;
-        _sfxAudio.volume = m_SaveData.option_soundVol * 0.5f;
-        _sfxAudio.pitch = 1.0f;
-        _sfxAudio.priority = pri;
-        _sfxAudio.loop = loop;
+        sfxAudio.volume = m_SaveData.option_soundVol * 0.5f;
+        sfxAudio.pitch = 1.0f;
+        sfxAudio.priority = pri;
+        sfxAudio.loop = loop;
         
-        _sfxAudio.Play();
+        sfxAudio.Play();
         
         if (parentObj != null)
         {
@@ -2055,14 +2051,7 @@ public class GameScript : MonoBehaviour
         }
         if (!loop)
         {
-            if (pri == 69)
-            {
-                Destroy(sndObj, sound.length + 0.15f);
-            }
-            else
-            {
-                Destroy(sndObj, sound.length + 0.15f);
-            }
+            Destroy(sndObj, sound.length + 0.15f);
             return null;
         }
         return sndObj;     
@@ -2117,7 +2106,7 @@ public class GameScript : MonoBehaviour
         {
             if (qs.QuestID == uniqueID)
             {
-                if (qs.Status == QuestStatus.status.Rewarded && qs.Repeatable == true )
+                if (qs.Status == QuestStatus.status.Rewarded && qs.Repeatable )
                 {
                     TimeSpan tspan = qs.GetTimeSinceCompleted();
                     if (tspan > TimeSpan.FromDays(1))
@@ -2192,7 +2181,7 @@ public class GameScript : MonoBehaviour
         if (PreviewLabs.PlayerPrefs.HasKey("saveVersion"))
         {
             int version = PreviewLabs.PlayerPrefs.GetInt("saveVersion");
-            if (version == 4)
+            if (version == CurrentSaveGameVersion)
             {
                 Debug.Log("Load Version 4");
                 crashlog += "Load Version 4 Using Save file   ";
@@ -2621,7 +2610,7 @@ public class GameScript : MonoBehaviour
                     objValue = string.Empty;
                 }                
 
-                output.AppendFormat("PValue{0}{1}\n", "|", objValue.ToString());
+                output.AppendFormat("PValue{0}{1}\n", separator, objValue);
             }
             else
             {
@@ -2638,7 +2627,7 @@ public class GameScript : MonoBehaviour
                         {
                             value = string.Empty;
                         }
-                        output.AppendFormat("{0}{1}{2}\n", field.Name, "|", value.ToString());
+                        output.AppendFormat("{0}{1}{2}\n", field.Name, separator, value.ToString());
                         break;
                 }
 
@@ -2671,7 +2660,7 @@ public class GameScript : MonoBehaviour
 
         PreviewLabs.PlayerPrefs.SetString("savedata", save);
         PreviewLabs.PlayerPrefs.SetInt("savedataversion", this.SaveGameFileVersion);
-        PreviewLabs.PlayerPrefs.SetInt("saveVersion", 4);
+        PreviewLabs.PlayerPrefs.SetInt("saveVersion", CurrentSaveGameVersion);
         PreviewLabs.PlayerPrefs.Flush();
     }
 
@@ -2681,22 +2670,22 @@ public class GameScript : MonoBehaviour
 
         PreviewLabs.PlayerPrefs.SetString("savedata", save);
         PreviewLabs.PlayerPrefs.SetInt("savedataversion", this.SaveGameFileVersion);
-        PreviewLabs.PlayerPrefs.SetInt("saveVersion", 4);
+        PreviewLabs.PlayerPrefs.SetInt("saveVersion", CurrentSaveGameVersion);
 
         ArrayList valuesStored = PreviewLabs.PlayerPrefs.getSavedGames();
-        bool checkIfExist = true;
+        bool isNewSave = true;
         string checkSave = this.m_SaveData.m_Level + "-" + this.m_SaveData.m_Exp + "," + this.m_SaveData.m_bells;
 
-        foreach (string savesg in valuesStored)
+        foreach (string storedSave in valuesStored)
         {
-            if (savesg == checkSave)
+            if (storedSave == checkSave)
             {
-                checkIfExist = false;
+                isNewSave = false;
                 break;
             }
         }
 
-        if(checkIfExist)
+        if(isNewSave)
         {
             string keyName = "saveGame_" + this.m_SaveData.m_Level + ".txt";
             string fileRef = Application.persistentDataPath + "/" + keyName;
@@ -2874,8 +2863,8 @@ public class GameScript : MonoBehaviour
 
     public void saveCurrentLevel(int level)
     {
-        int currentLevel = PreviewLabs.PlayerPrefs.GetInt("currentLevel");
-        if (level > currentLevel)
+        int savedLevel = PreviewLabs.PlayerPrefs.GetInt("currentLevel");
+        if (level > savedLevel)
         {
             PreviewLabs.PlayerPrefs.SetInt("currentLevel",level);
         }
@@ -3174,11 +3163,11 @@ public class GameScript : MonoBehaviour
         {
             try
             {
-                List<object> dic = (List<object>)dicResponse["games"];
+                List<object> games = (List<object>)dicResponse["games"];
                 dataGamesRestore = new ArrayList();
-                for (int i = 0; i < dic.Count; i++)
+                for (int i = 0; i < games.Count; i++)
                 {
-                    Dictionary<string,object> dataItem = (Dictionary<string,object>)dic[i];
+                    Dictionary<string,object> dataItem = (Dictionary<string,object>)games[i];
                     Dictionary<string,object> dataIdLike = (Dictionary<string,object>)dataItem["_id"];
                     var dataAux = new Dictionary<string, object>();
                     dataAux.Add("idSaveGame",dataIdLike["$oid"].ToString());
