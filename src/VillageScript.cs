@@ -536,12 +536,11 @@ public class VillageScript : MonoBehaviour
 		{
 			elf = child.gameObject;
 			
-			villageNPC elfScript = elf.gameObject.GetComponent(typeof(villageNPC)) as villageNPC;
-			if(elfScript != null && elfScript.type_elf == true)
+			villageNPC elfScript = elf.GetComponent(typeof(villageNPC)) as villageNPC;
+			if(elfScript != null && elfScript.type_elf)
 			{
 				if(elfScript.employed == false && elfScript.panic == false)
 				{
-					elf = child.gameObject;
 					distLine = elf.transform.position - posn;
 					
 					distElf = distLine.sqrMagnitude;
@@ -592,8 +591,7 @@ public class VillageScript : MonoBehaviour
 			Debug.LogError("gs.m_SaveData is null, can't do npcSpawn()");
 			return null;
 		}
-		Vector3 pos = Vector3.zero;
-		pos = gs.m_SaveData.m_camTarg;
+		Vector3 pos = gs.m_SaveData.m_camTarg;
 		
 		if(npc == null)
 		{
@@ -884,7 +882,6 @@ public class VillageScript : MonoBehaviour
 		saver.m_saveTime = DateTime.Now.ToString();
 
 		List<SaveData.MiniBuildInfo> newList = new List<SaveData.MiniBuildInfo>();
-		newList.Clear();
 
 		foreach (Transform child in mapContainer.transform)
 		{
@@ -1788,8 +1785,8 @@ public class VillageScript : MonoBehaviour
 		{
 			for(int cc = pivotX;cc< pivotX + w; cc++)
 			{
-				bool a = gmObj.walkable;
-				bool b = gmObj.roadpath;
+				bool objWalkable = gmObj.walkable;
+				bool objRoadPath = gmObj.roadpath;
 				
 				//  range check map
 				if(cc < 0 || cc > 119 || rr < 0 || rr > 119)
@@ -1809,7 +1806,7 @@ public class VillageScript : MonoBehaviour
 							
 							if(rr != pivotZ && rr != pivotZ + l - 1)
 							{
-								GridMap[cc,rr].walkable = a;
+								GridMap[cc,rr].walkable = objWalkable;
 								GridMap[cc,rr].occupied = setItTo;
 								GridMap[cc,rr].lockID = 0;
 							}
@@ -1823,9 +1820,9 @@ public class VillageScript : MonoBehaviour
 					}
 					else
 					{
-						GridMap[cc,rr].walkable = a;
+						GridMap[cc,rr].walkable = objWalkable;
 						GridMap[cc,rr].occupied = setItTo;
-						GridMap[cc,rr].roadPath = b;
+						GridMap[cc,rr].roadPath = objRoadPath;
 						
 						//  set the lock to one area, this will build up masks over time
 						
@@ -2168,8 +2165,8 @@ public class VillageScript : MonoBehaviour
         gs.m_SaveData.m_bells += placing_info.awardBells;
         gs.PlaySound(gs.sfx_menuPurchase, transform.position, 1.0f, 1.0f, false, null);
         Vector3 from = hitObj.transform.position;
-        createFloatIcon(true, null, from, menuRt.iconBell, 1.0f, "+ " + placing_info.awardBells.ToString(), 00.0f, 5);
-        createFloatIcon(true, null, from, null, 1.0f, "XP + " + placing_info.awardXP.ToString(), 00.75f, 5);
+        createFloatIcon(true, null, from, menuRt.iconBell, 1.0f, "+ " + placing_info.awardBells.ToString(), 0.0f, 5);
+        createFloatIcon(true, null, from, null, 1.0f, "XP + " + placing_info.awardXP.ToString(), 0.75f, 5);
 
         Start_Flashing(true, true);
 
@@ -2580,13 +2577,13 @@ public class VillageScript : MonoBehaviour
 		}
 		else
 		{
-			float timestamp = GetSystemTimeInSeconds() - oldTime;
-			if(timestamp > 2.0f)
+			float elapsed = GetSystemTimeInSeconds() - oldTime;
+			if(elapsed > 2.0f)
 			{
-				GridMap_LostTime(timestamp);
-			    METRIC.SEND("game|paused|"+timestamp.ToString());
+				GridMap_LostTime(elapsed);
+			    METRIC.SEND("game|paused|"+elapsed.ToString());
 				PUSH.REFRESH(true);
-                gs.m_SaveData.grumpkinAttackCountdown -= timestamp;
+                gs.m_SaveData.grumpkinAttackCountdown -= elapsed;
             }
             else if (Time.deltaTime < 2.0f) //  if it takes a frame longer than 2 secs it probably isnt real time and is only a few seconds
             {
@@ -2645,7 +2642,7 @@ public class VillageScript : MonoBehaviour
 			
 			updateVillageCamDrag();
 			
-			if(gs.touchTapUp == true)
+			if(gs.touchTapUp)
 			{
 				if(gs.touchTapTime < 0.2f)
 				{
@@ -2671,7 +2668,7 @@ public class VillageScript : MonoBehaviour
 
 			updateVillageCamDrag();
 			
-			if(gs.touchTapUp == true)
+			if(gs.touchTapUp)
 			{
 				if(gs.touchTapTime < 0.2f)
 				{
@@ -2729,7 +2726,7 @@ public class VillageScript : MonoBehaviour
 		gridMesh.transform.position = vpos;
 		
 		placingIsOK = GridMap_checkEmpty(placing);
-		if(placingIsOK == true)
+		if(placingIsOK)
 		{
 			gridMesh.GetComponent<Renderer>().material.SetColor("_Color", Color.green);
 			gridMesh.GetComponent<Renderer>().material.SetColor("_Emission", Color.green);
@@ -2826,7 +2823,7 @@ public class VillageScript : MonoBehaviour
 							grumpInst.transform.parent = characterContainer.transform;
 						}
 						
-						villageNPC grumpScript = grumpInst.gameObject.GetComponent(typeof(villageNPC)) as villageNPC;
+						villageNPC grumpScript = grumpInst.GetComponent(typeof(villageNPC)) as villageNPC;
 						if(grumpScript != null)
 						{
 							// if this is a new grumpkin attack, add
@@ -2898,7 +2895,7 @@ public class VillageScript : MonoBehaviour
 
 	void updateVillageCamDrag()
 	{
-		if(gs.touchRot == true && placingDragging == false)
+		if(gs.touchRot && placingDragging == false)
 		{
 			cameraMain.transform.Rotate(Vector3.up, gs.dragRotate);
             Debug.Log("cameraMain.transform.rotation: " + cameraMain.transform.rotation);
@@ -2907,7 +2904,7 @@ public class VillageScript : MonoBehaviour
             camLook = new Vector3(cameraMain.transform.forward.x,-0.6f,cameraMain.transform.forward.z);
 			camLook = camLook.normalized;
 		}
-		if(gs.touchScale == true)
+		if(gs.touchScale)
 		{
 			float size = Camera.main.orthographicSize;
 
@@ -2920,7 +2917,7 @@ public class VillageScript : MonoBehaviour
 
 			Camera.main.orthographicSize = size;
 		}
-		else if(gs.touchDrag == true)
+		else if(gs.touchDrag)
 		{
 			if(placingDragging == false)
 			{
@@ -2969,10 +2966,9 @@ public class VillageScript : MonoBehaviour
 		if(camFocusNPC != null)
 		{
 			Vector3 targPos = camFocusNPC.transform.position;
-			villageNPC campa = camFocusNPC.GetComponent<villageNPC>();
+			villageNPC focusedNPC = camFocusNPC.GetComponent<villageNPC>();
 			
-			float hgh = campa.myHeight;
-			targPos.y += hgh;
+			targPos.y += focusedNPC.myHeight;
 			
 			cameraMain.transform.position = targPos + camFocusNPC.transform.forward * 1.9f - cameraMain.transform.right * 0.6f;
 			
@@ -3107,16 +3103,16 @@ public class VillageScript : MonoBehaviour
 		ax = 70 / ugly_tex_fx;
 		ay = 114/ ugly_tex_fx;
 
-		int tidyed = Mathf.Min(999999,gs.m_SaveData.m_stars);
+		int cappedCount = Mathf.Min(999999,gs.m_SaveData.m_stars);
 
-		GUI.Label(new Rect((x+ax)*gs.butScale,(y+ay)*gs.butScale,w*gs.butScale,h*gs.butScale), " "+tidyed, textStyle);
+		GUI.Label(new Rect((x+ax)*gs.butScale,(y+ay)*gs.butScale,w*gs.butScale,h*gs.butScale), " "+cappedCount, textStyle);
 
 		ax = 70 / ugly_tex_fx;
 		ay = 148/ ugly_tex_fx;
 
-		tidyed = Mathf.Min(999999,gs.m_SaveData.m_bells);
+		cappedCount = Mathf.Min(999999,gs.m_SaveData.m_bells);
 
-		GUI.Label(new Rect((x+ax)*gs.butScale,(y+ay)*gs.butScale,w*gs.butScale,h*gs.butScale), " "+tidyed, textStyle);
+		GUI.Label(new Rect((x+ax)*gs.butScale,(y+ay)*gs.butScale,w*gs.butScale,h*gs.butScale), " "+cappedCount, textStyle);
 
 
 		gs.borderSize = 3;
@@ -3127,12 +3123,12 @@ public class VillageScript : MonoBehaviour
         if (flash_XP && XP_Flashes == 0)
         {
             XP_Flashes += 2;
-            Invoke("FlashXPBar", 00.1f);
+            Invoke("FlashXPBar", 0.1f);
         }
         if (flash_Bell && Bell_Flashes == 0)
         {
             Bell_Flashes += 2;
-            Invoke("FlashBells", 00.1f);
+            Invoke("FlashBells", 0.1f);
         }
     }
     void FlashBells()
@@ -3276,7 +3272,7 @@ public class VillageScript : MonoBehaviour
 			}
 
 			// debug extra xp button && stars
-			if(GLOBAL.DEBUGMODE==true)
+			if(GLOBAL.DEBUGMODE)
 			{
 				str = "free XP";
 				if (GUI.Button(new Rect(screenW-width*3, 0, width,height), str, gs.butStyle ))
@@ -3406,9 +3402,9 @@ public class VillageScript : MonoBehaviour
 				placingPos = placing.transform.position;
 			}
 
-			if(gs.touchTap == true || gs.touchDrag == true)
+			if(gs.touchTap || gs.touchDrag)
 			{
-				if(placingDragging == true)
+				if(placingDragging)
 				{
 					if( gs.dragFingerID == placingFingerID )
 					{
@@ -3431,7 +3427,7 @@ public class VillageScript : MonoBehaviour
 					}
 					else
 					{
-						if(placingDragging == true)
+						if(placingDragging)
 						{
 							placing.transform.position = getSnapPos(placingPos);
 						}
@@ -3451,7 +3447,7 @@ public class VillageScript : MonoBehaviour
 			float sy = scp.y + shift*0.05f;
 				
 				
-			if(placingIsOK == true && newObject == null) 
+			if(placingIsOK && newObject == null) 
 			{
 				buts = gs.quickBut(button_accept, sx, sy, scl, scl,true,true);
 			}
@@ -3485,7 +3481,7 @@ public class VillageScript : MonoBehaviour
 				placing.isStatic = true;
 				placingDragging = false;
 
-				if(placingMoving == true)
+				if(placingMoving)
 				{
 					placing_info.OnMoveBuilding();
 				}
@@ -3528,12 +3524,12 @@ public class VillageScript : MonoBehaviour
 				}
 				else
 				{
-					bool xx = placing_info.walkable;
+					bool wasWalkable = placing_info.walkable;
 					placing_info.walkable = true;
 					GridMap_setClearObj(placing, true);
-					placing_info.walkable = xx;
+					placing_info.walkable = wasWalkable;
 				}
-				if( (placing_info as UnityEngine.Object ).name.Replace("(Clone)", string.Empty) == "Bridge" && placingMoving == false)
+				if( placing_info.name.Replace("(Clone)", string.Empty) == "Bridge" && placingMoving == false)
 				{
 					GridMap_unlock(2);
 					PopupState = PopupStateEnum.Informational;
@@ -3605,7 +3601,7 @@ public class VillageScript : MonoBehaviour
 				{	
 					gs.PlaySound(gs.sfx_menuCancel, transform.position, 1.0f, 1.0f, false, null);
 					
-					if(placingMoving == true)
+					if(placingMoving)
 					{
 						// Check if we should get money for this object back
 						SubCategory item = GenericEditor.GetSingleItem("Group_Items:Prefab:" + placing_info.name.Replace("(Clone)",string.Empty));
@@ -3670,18 +3666,18 @@ public class VillageScript : MonoBehaviour
 		if( Tutorial3DArrowActive )
 		{
 			// Y Axis is flipped
-			Vector3 camRot = Camera.main.WorldToScreenPoint(Tutorial3DArrowPosition + Camera.main.transform.right * 3.6f + Vector3.up * 2.2f);
+			Vector3 arrowScreenPos = Camera.main.WorldToScreenPoint(Tutorial3DArrowPosition + Camera.main.transform.right * 3.6f + Vector3.up * 2.2f);
 			Vector2 blackArrowSize = new Vector2( Tutorial3DArrow.width* (Screen.width / 1024f), Tutorial3DArrow.height* (Screen.height / 768f) );
 
-			Rect imgPos = new Rect( camRot.x + blackArrowSize.x, Screen.height - camRot.y, blackArrowSize.x, blackArrowSize.y );
+			Rect imgPos = new Rect( arrowScreenPos.x + blackArrowSize.x, Screen.height - arrowScreenPos.y, blackArrowSize.x, blackArrowSize.y );
 			
-			Matrix4x4 options = GUI.matrix;
+			Matrix4x4 oldMatrix = GUI.matrix;
 
 			GUIUtility.ScaleAroundPivot( new Vector2(-1,1),new Vector2 (imgPos.xMin, imgPos.yMin));
 			GUI.DrawTexture( imgPos,Tutorial3DArrow);
 
 			
-			GUI.matrix = options;
+			GUI.matrix = oldMatrix;
 		}
 
         if (TutorialDialog.Menu)
@@ -3760,9 +3756,9 @@ public class VillageScript : MonoBehaviour
 							//  remove it from the object list
 							foreach( QuestObject qos in gs.m_SaveData.m_QuestObjects )
 							{
-								Vector3 zz = qos.Position - go.transform.position;
+								Vector3 offset = qos.Position - go.transform.position;
 								
-								if(zz.sqrMagnitude <= 1.0f)
+								if(offset.sqrMagnitude <= 1.0f)
 								{
 									gs.m_SaveData.m_QuestObjects.Remove(qos);
 									break;
@@ -3779,31 +3775,31 @@ public class VillageScript : MonoBehaviour
 
 					if(string.IsNullOrEmpty(toolID) == false)
 					{
-						string[] miniGO = toolID.Split(new char[] {':'});
+						string[] minigameResult = toolID.Split(new char[] {':'});
 
-						if(itemtocheck.GetProp("Minigame to play") == miniGO[0] && miniGO.Length > 1)
+						if(itemtocheck.GetProp("Minigame to play") == minigameResult[0] && minigameResult.Length > 1)
 						{
-							int g = 0;
-							int.TryParse( miniGO[1], out g );
+							int score = 0;
+							int.TryParse( minigameResult[1], out score );
 							// Score Required
-							int f = 0;
-							int.TryParse( itemtocheck.GetProp("Score Required"), out f );
+							int requiredScore = 0;
+							int.TryParse( itemtocheck.GetProp("Score Required"), out requiredScore );
 							amt = 1;
-							updateItemCount = g >= f;
+							updateItemCount = score >= requiredScore;
 						}
 					}
 					break;
 					
 				case "Buy and Place Objects":
 					
-					string ff = GenericEditor.GetItemProperty("Group_PlaceItems_"+itemtocheck.UniqueID, "Item");
-					string gg = GenericEditor.GetItemProperty("Group_Items:UniqueID:"+ff, "Prefab");
+					string placeItemID = GenericEditor.GetItemProperty("Group_PlaceItems_"+itemtocheck.UniqueID, "Item");
+					string placePrefabName = GenericEditor.GetItemProperty("Group_Items:UniqueID:"+placeItemID, "Prefab");
 					
-					GridMapObject gh = checkData as GridMapObject;
-					if(gh)
+					GridMapObject placedBuilding = checkData as GridMapObject;
+					if(placedBuilding)
 					{
-						string bb = (gh as UnityEngine.Object ).name.Replace("(Clone)", string.Empty);
-						if(gg == bb && placing != gh.gameObject)
+						string buildingName = placedBuilding.name.Replace("(Clone)", string.Empty);
+						if(placePrefabName == buildingName && placing != placedBuilding.gameObject)
 						{
 							int.TryParse(itemtocheck.GetProp("Amount to collect"), out amt);
 							
@@ -3814,14 +3810,14 @@ public class VillageScript : MonoBehaviour
 					break;
 					
 				case "Use Star":
-					string cc = itemtocheck.GetProp("Building to Complete");
-					string dd = GenericEditor.GetItemProperty("Group_Items:UniqueID:"+cc, "Prefab");
+					string starBuildingID = itemtocheck.GetProp("Building to Complete");
+					string starPrefabName = GenericEditor.GetItemProperty("Group_Items:UniqueID:"+starBuildingID, "Prefab");
 					
-					GridMapObject he = checkData as GridMapObject;
-					if(he)
+					GridMapObject starBuilding = checkData as GridMapObject;
+					if(starBuilding)
 					{
-						string bb = (he as UnityEngine.Object ).name.Replace("(Clone)", string.Empty);
-						if(dd == bb && he.underConstruction() == false)
+						string buildingName = starBuilding.name.Replace("(Clone)", string.Empty);
+						if(starPrefabName == buildingName && starBuilding.underConstruction() == false)
 						{
 							
 							amt = 1;
@@ -3833,19 +3829,19 @@ public class VillageScript : MonoBehaviour
 					
 				case "Manipulate Building":
 					
-					string kk = itemtocheck.GetProp("Building to Manipulate");
-					string ll = GenericEditor.GetItemProperty("Group_Items:UniqueID:"+kk, "Prefab");
+					string manipulateBuildingID = itemtocheck.GetProp("Building to Manipulate");
+					string manipulatePrefabName = GenericEditor.GetItemProperty("Group_Items:UniqueID:"+manipulateBuildingID, "Prefab");
 					
-					GridMapObject ly = checkData as GridMapObject;
-					if(ly)
+					GridMapObject manipulatedBuilding = checkData as GridMapObject;
+					if(manipulatedBuilding)
 					{
-						string bb = (ly as UnityEngine.Object ).name.Replace("(Clone)", string.Empty);
-						if(ll == bb && ly.underConstruction() == false)
+						string buildingName = manipulatedBuilding.name.Replace("(Clone)", string.Empty);
+						if(manipulatePrefabName == buildingName && manipulatedBuilding.underConstruction() == false)
 						{
-							string mm = itemtocheck.GetProp("Manipulate Action");
+							string manipulateAction = itemtocheck.GetProp("Manipulate Action");
 							
-							bool hh = (mm.Contains("Move") && ly.Moved) || (mm.Contains("Rotate") && ly.Rotated);
-							if( hh )
+							bool actionDone = (manipulateAction.Contains("Move") && manipulatedBuilding.Moved) || (manipulateAction.Contains("Rotate") && manipulatedBuilding.Rotated);
+							if( actionDone )
 							{
 								amt = 1;
 								updateItemCount = true;
@@ -3878,16 +3874,16 @@ public class VillageScript : MonoBehaviour
                 {
                     foreach (Transform child in mapContainer.transform)
                     {
-                        GridMapObject ssscr = child.GetComponent<GridMapObject>();
+                        GridMapObject building = child.GetComponent<GridMapObject>();
 
-                        if (ssscr != null && ssscr.toolBuildingID == "37b7b775-03d7-4fbe-9128-53f13e78b749")
+                        if (building != null && building.toolBuildingID == "37b7b775-03d7-4fbe-9128-53f13e78b749")
                         {
-                            if (ssscr.myNPCscr != null)
+                            if (building.myNPCscr != null)
                             {
-                                ssscr.myNPCscr.OnTapMe();
+                                building.myNPCscr.OnTapMe();
                             }
 
-                            ssscr.Invoke("setupNPCs", 0.1f);
+                            building.Invoke("setupNPCs", 0.1f);
                             break;
                         }
                     }
@@ -4047,7 +4043,7 @@ public class VillageScript : MonoBehaviour
 		case PopupStateEnum.ConfirmSell:
 			if(result == PopupDialog.Result.Yes)
 			{     
-				SubCategory item = GenericEditor.GetSingleItem("Group_Items:Prefab:" + ( placing_info as UnityEngine.Object ).name.Replace("(Clone)",string.Empty));
+				SubCategory item = GenericEditor.GetSingleItem("Group_Items:Prefab:" + placing_info.name.Replace("(Clone)",string.Empty));
 
 				// Free up the elf
 				elfRedundant(placing_info.constructElf);
