@@ -155,8 +155,8 @@ public class StoreMenu : MonoBehaviour
 	{
 		useGUILayout = false;
 		name = name.Replace ("(Clone)", string.Empty);
-		Game = (GameScript)FindObjectOfType(typeof(GameScript)) as GameScript;
-		m_VillageScript = (VillageScript)FindObjectOfType(typeof(VillageScript)) as VillageScript;
+		Game = (GameScript)FindObjectOfType(typeof(GameScript));
+		m_VillageScript = (VillageScript)FindObjectOfType(typeof(VillageScript));
 	
 
 		m_DragStartRect.width = Screen.width;
@@ -557,7 +557,7 @@ public class StoreMenu : MonoBehaviour
 			
 			float testAngle = 0.62831855f * i;
 			
-			if(Mathf.Abs(radians-testAngle) > m_DisplayAreaAngle*0.017453292519943295769236907684811f)
+			if(Mathf.Abs(radians-testAngle) > m_DisplayAreaAngle*Mathf.Deg2Rad)
 				continue;
 			
 			check.angle = testAngle;
@@ -610,13 +610,10 @@ public class StoreMenu : MonoBehaviour
 			
 			foreach(StoreItem item in stack)
 			{
-				float x = item.x;
-				float y = item.scalar;
+				Vector2 scalar = new Vector2(item.scalar, item.scalar);
+				Vector2 offset = new Vector2(item.x, 0);
 				
-				Vector2 scalar = new Vector2(y, y);
-				Vector2 offset = new Vector2(x, 0);
-				
-				bool notEnoughMoney = false;
+				bool cannotBuy = false;
 				
 				string notEnoughRequirementText = "";
 				
@@ -624,18 +621,18 @@ public class StoreMenu : MonoBehaviour
 				{
 					if(m_SelectedTab != 2)
 					{
-						notEnoughMoney = Game.m_SaveData.m_bells < item.BellCost;
+						cannotBuy = Game.m_SaveData.m_bells < item.BellCost;
 						
-						if(notEnoughMoney)
+						if(cannotBuy)
 						{
 							notEnoughRequirementText = Text.NotEnoughBells;
 						}
 					}
 					else
 					{
-						notEnoughMoney = Game.m_SaveData.m_stars < item.StarCost;
+						cannotBuy = Game.m_SaveData.m_stars < item.StarCost;
 						
-						if(notEnoughMoney)
+						if(cannotBuy)
 						{
 							notEnoughRequirementText = Text.NotEnoughStars;
 						}
@@ -643,33 +640,33 @@ public class StoreMenu : MonoBehaviour
 					
 					if(Game.m_SaveData.m_Level < item.RequiredLevel)
 					{
-						notEnoughMoney = true;
+						cannotBuy = true;
 					}
 					
 					if(item.ElfHouseLevelTooLow)
 					{
-						notEnoughMoney = true;
+						cannotBuy = true;
 					}
 					
 					if(item.AlreadyOwned || item.NotEnoughElves || item.NoAvailableElves)
 					{
-						notEnoughMoney = true;
+						cannotBuy = true;
 					}
 					
 					if(!string.IsNullOrEmpty(TutorialOnlyBuilding) && item.Name != TutorialOnlyBuilding)
 					{
-						notEnoughMoney = true;
+						cannotBuy = true;
 					}
 				}
 				else if(m_StoreType == Storetype.Difficulty)
 				{
 					if(Game.m_SaveData.m_Level < item.RequiredLevel)
 					{
-						notEnoughMoney = true;
+						cannotBuy = true;
 					}
 				}
 				
-				if(notEnoughMoney)
+				if(cannotBuy)
 				{
 					GUI.color = new Color(Color.gray.r, Color.gray.g, Color.gray.b, defaultColor.a);
 				}
@@ -677,7 +674,7 @@ public class StoreMenu : MonoBehaviour
 				GameUtil.DrawControl((int)Controls.StoreItemBKGRND, offset, scalar);
 				GameUtil.DrawControl((int)Controls.StoreItemBKIcon, string.Empty, item.icon, offset, scalar);
 				
-				if(!notEnoughMoney && (m_TappedButton && m_MoveAmt == 0 && !spotTaken))
+				if(!cannotBuy && (m_TappedButton && m_MoveAmt == 0 && !spotTaken))
 				{
 					if (Event.current.type == EventType.Repaint) 
 					{
@@ -699,9 +696,9 @@ public class StoreMenu : MonoBehaviour
 				
 				if(m_StoreType == Storetype.Items || m_StoreType == Storetype.StarShop)
 				{
-					bool cost = m_StoreType == Storetype.Items ? m_SelectedTab != 2 : false;
-					string text = cost ? item.BellCost.ToString() : item.StarCost.ToString();
-					Texture2D img = cost ? GameUtil.m_AllPositions[(int)Controls.StoreItemCost].image : GameUtil.m_AllPositions[(int)Controls.StoreItemCost].images[0];
+					bool pricedInBells = m_StoreType == Storetype.Items ? m_SelectedTab != 2 : false;
+					string text = pricedInBells ? item.BellCost.ToString() : item.StarCost.ToString();
+					Texture2D img = pricedInBells ? GameUtil.m_AllPositions[(int)Controls.StoreItemCost].image : GameUtil.m_AllPositions[(int)Controls.StoreItemCost].images[0];
 					
 					GameUtil.DrawControl((int)Controls.StoreItemCost, text, img, offset, scalar);
 				}
@@ -743,19 +740,18 @@ public class StoreMenu : MonoBehaviour
 		{
 			if(ActivePopup == null)
 			{
-				StoreItem data = tappedItem;
 				m_TappedButton = false; // used up: Update keeps it while a popup is open
 				
 				if(!m_PlayerDragging)
 				{
-					 if(data.selected)
+					 if(tappedItem.selected)
 					{
 						SelectedItem();
 					}
 					else if(!TutorialDialog.IsOpen())
 					{
 						m_Seeking = true;
-						m_SeekMoveTarget = data.angle*360/((float)Math.PI*2f);
+						m_SeekMoveTarget = tappedItem.angle*360/((float)Math.PI*2f);
 					}
 				}
 			}
@@ -777,7 +773,7 @@ public class StoreMenu : MonoBehaviour
 							
 			if(m_VillageScript == null)
 			{
-				m_VillageScript = (VillageScript)FindObjectOfType(typeof(VillageScript)) as VillageScript;
+				m_VillageScript = (VillageScript)FindObjectOfType(typeof(VillageScript));
 			}
 			
 			m_OldSelectedItem = m_SelectedItemIdx;
@@ -902,29 +898,29 @@ public class StoreMenu : MonoBehaviour
 		case 2: m_ItemsList = m_VillageScript.m_StoreItems_Premium; break;
 		}
 		
-		foreach(StoreItem stores in m_ItemsList)
+		foreach(StoreItem item in m_ItemsList)
 		{
-			stores.AlreadyOwned = false;
+			item.AlreadyOwned = false;
 			
 
-			if(stores.IsUnique)
+			if(item.IsUnique)
 			{
-				stores.AlreadyOwned = Game.DoesPlayerOwnBuilding(stores.ToolID);
+				item.AlreadyOwned = Game.DoesPlayerOwnBuilding(item.ToolID);
 			}
 			
-			if(stores.Name == "Snowshovel")
+			if(item.Name == "Snowshovel")
 			{
-				stores.AlreadyOwned = ( Game.m_SaveData.m_unlock & 2 ) != 0;
+				item.AlreadyOwned = ( Game.m_SaveData.m_unlock & 2 ) != 0;
 			}
 			
-			if(stores.ToolID == "6d51ca52-f57c-43cf-8011-39001aeebdcc")
+			if(item.ToolID == "6d51ca52-f57c-43cf-8011-39001aeebdcc")
 			{
-				stores.NotEnoughElves = Game.m_SaveData.m_elfNumber <= Game.GetAmtOwnedBuilding(stores.ToolID);
+				item.NotEnoughElves = Game.m_SaveData.m_elfNumber <= Game.GetAmtOwnedBuilding(item.ToolID);
 			}
 
-			if(stores.ToolID == "4adfee56-8886-462a-b914-9432ee3da3f3" || 
-			   stores.ToolID == "9d1e4340-fca4-4503-9484-772d1ba63741" ||
-			   stores.ToolID == "ae85f08d-3f80-470d-afb6-995713658c56")
+			if(item.ToolID == "4adfee56-8886-462a-b914-9432ee3da3f3" || 
+			   item.ToolID == "9d1e4340-fca4-4503-9484-772d1ba63741" ||
+			   item.ToolID == "ae85f08d-3f80-470d-afb6-995713658c56")
 			{
 				// check to see if the elves can build this...
 				int elvesBuilding = Game.GetAmtOwnedBuilding("4adfee56-8886-462a-b914-9432ee3da3f3") +
@@ -933,23 +929,23 @@ public class StoreMenu : MonoBehaviour
 						
 				if (elvesBuilding + 1 > (Game.m_SaveData.m_Level + 2))
 				{
-					stores.ElfHouseLevelTooLow = true;
+					item.ElfHouseLevelTooLow = true;
 				}
 				else
 				{
-					stores.ElfHouseLevelTooLow = false;
+					item.ElfHouseLevelTooLow = false;
 				}
 			}
 			
-			if((int)stores.BuildTime.TotalSeconds > 10)
+			if((int)item.BuildTime.TotalSeconds > 10)
 			{
 				if(m_VillageScript.elfNumFree <= 0)
 				{
-					stores.NoAvailableElves = true;
+					item.NoAvailableElves = true;
 				}
 				else
 				{
-					stores.NoAvailableElves = false;
+					item.NoAvailableElves = false;
 				}
 			}
 		}

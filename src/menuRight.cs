@@ -376,7 +376,7 @@ public class menuRight : MonoBehaviour
                     // no drag stops the list at once.
                     if (gs.touchDrag)
                     {
-                        toyAcceleration = gs.dragRaw.y * (float)DragMultiplier;
+                        toyAcceleration = gs.dragRaw.y * DragMultiplier;
                     }
                     else
                     {
@@ -449,7 +449,7 @@ public class menuRight : MonoBehaviour
         GUI.DrawTexture(new Rect(x, y, (int)hw, (int)hh), menuRightHeader);
 
         float textPosX = (Screen.width - 350.0f * gs.butScale);
-        float textPosY = (float)(1 * s) + (float)y + 4;
+        float textPosY = (1 * s) + y + 4;
         GUI.Label(new Rect((int)textPosX, (int)textPosY, (int)(220 * s * gs.butScale), (int)(35 * gs.butScale)), headerText, toyNameStyle);
 
         ret = gs.quickButHold(buttonExit, buttonExitOn, (x + 15), y, s, s, true, true, true);
@@ -520,8 +520,8 @@ public class menuRight : MonoBehaviour
         Texture2D icon;
 
         int fh = (int)ry / 9;
-        int iconH = (int)fh;
-        int iconW = (int)fh * 3 / 2;
+        int iconH = fh;
+        int iconW = fh * 3 / 2;
         int iconOffS = iconW * 2 / 4;
 
         int x, y;
@@ -1010,15 +1010,15 @@ public class menuRight : MonoBehaviour
         string text = "You've got mail!";
         bool noTime = false;
 
-        float m_T2 = statusTimer;
-        if (m_T2 > 0.05f)
+        float timeLeft = statusTimer;
+        if (timeLeft > 0.05f)
         {
             text = getRoughTimeText(true, (int)statusTimer) + " left";
         }
         else
         {
              noTime = true;
-             m_T2 = 0.0f;
+             timeLeft = 0.0f;
         }
 
 		int offX = (int)(-width * 0.30f);	
@@ -1031,10 +1031,9 @@ public class menuRight : MonoBehaviour
                 int boxW = (int)(bw * 0.75f);
                 x = sw - (int)(bw * 0.5f) - (boxW * 7 / 16);
 
-                if (m_T2 >= 0)
+                if (timeLeft >= 0)
                 {
-                    string text2 = statusFinishMsg;
-                    GUI.Label(new Rect(x, y, boxW, boxW / 3), text2, this.textStyleWhite);
+                    GUI.Label(new Rect(x, y, boxW, boxW / 3), statusFinishMsg, this.textStyleWhite);
 
                     s = 0.75f;
                     width = (buttonUse.width * s) * gs.butScale;
@@ -1111,15 +1110,15 @@ public class menuRight : MonoBehaviour
         string text = "Ready to Water";
         bool noTime = false;
 
-        float m_T2 = statusTimer;
-        if (m_T2 > 0.05f)
+        float timeLeft = statusTimer;
+        if (timeLeft > 0.05f)
         {
             text = getRoughTimeText(true, (int)statusTimer) + " left";
         }
         else
         {
             noTime = true;
-            m_T2 = 0.0f;
+            timeLeft = 0.0f;
         }
 
         int offX = (int)(-width * 0.30f);
@@ -1131,7 +1130,7 @@ public class menuRight : MonoBehaviour
                 int boxW = (int)(bw * 0.75f);
                 x = x - (7 * boxW / 16);
 
-                if (m_T2 >= 0)
+                if (timeLeft >= 0)
                 {
                     y += (int)(40 * s * gs.butScale);
                     string msg = statusFinishMsg;
@@ -1274,7 +1273,7 @@ public class menuRight : MonoBehaviour
 
         // Use Star - Cost for Stolen Toys is always one star
         text = "Use 1 Star to Recover all of the Toys!";
-        y += (int)((int)10.0f * s * gs.butScale + boxW / 4);
+        y += (int)(10.0f * s * gs.butScale + boxW / 4);
         GUI.Label(new Rect(x, y, boxW, rectH / 2), text, this.textStyle);
 
         bool canUseStar = getCanUseStar();
@@ -1445,9 +1444,7 @@ public class menuRight : MonoBehaviour
 
         if (statusItemName != null)
         {
-            int offX, offY;
-            offX = 0;
-            offY = (int)(height * 0.07f);
+            int offY = (int)(height * 0.07f);
 
             GUI.Label(new Rect(x, y + offY, (int)width, (int)height), statusItemName, this.toyNameStyle);
         }
@@ -1464,15 +1461,15 @@ public class menuRight : MonoBehaviour
 
         // Under 0.05 s left counts as done: the panel shows its done text and hides the star/video
         // options, leaving only the Buy button.
-        float m_T2 = statusTimer;
-        if (m_T2 > 0.05f)
+        float timeLeft = statusTimer;
+        if (timeLeft > 0.05f)
         {
             text = getRoughTimeText(true, (int)statusTimer) + " left";
         }
         else
         {
             noTime = true;
-            m_T2 = 0.0f;
+            timeLeft = 0.0f;
         }
 
         int offX2 = (int)(-width * 0.30f);
@@ -1484,7 +1481,7 @@ public class menuRight : MonoBehaviour
                 int boxW = (int)(bw * 0.75f);
                 x = x - (7 * boxW / 16);
 
-                if (m_T2 >= 0)
+                if (timeLeft >= 0)
                 {
                     y += (int)(40 * s * gs.butScale);
                     string msg = statusFinishMsg;
@@ -1635,9 +1632,7 @@ public class menuRight : MonoBehaviour
 
         if (statusItemName != null)
         {
-            int offX, offY;
-            offX = 0;
-            offY = (int)(height * 0.07f);
+            int offY = (int)(height * 0.07f);
 
             GUI.Label(new Rect(x, y + offY, (int)width, (int)height), Local.UnlockQuest, this.toyNameStyle);
         }
@@ -1661,19 +1656,19 @@ public class menuRight : MonoBehaviour
             return 2;
         }
 
-        // The next quest unlocks one day after the last one was completed; m_T2 is the seconds
+        // The next quest unlocks one day after the last one was completed; timeLeft is the seconds
         // still left. For example, if 20 hours have passed, that is 86400 - 72000 = 14400, shown
         // as 04:00:00.
         TimeSpan quiestsRetryTime = TimeSpan.FromDays(1);
-        float m_T2 = (float)(quiestsRetryTime.TotalSeconds - qs.GetTimeSinceCompleted().TotalSeconds);
-        if (m_T2 > 0.05f)
+        float timeLeft = (float)(quiestsRetryTime.TotalSeconds - qs.GetTimeSinceCompleted().TotalSeconds);
+        if (timeLeft > 0.05f)
         {
-            text = getRoughTimeText(true, (int)m_T2) + " left";
+            text = getRoughTimeText(true, (int)timeLeft) + " left";
         }
         else
         {
             noTime = true;
-            m_T2 = 0.0f;
+            timeLeft = 0.0f;
         }
 
         int offX2 = (int)(-width * 0.30f);
@@ -1686,7 +1681,7 @@ public class menuRight : MonoBehaviour
                 int boxW = (int)(bw * 0.75f);
                 x = x - (7 * boxW / 16);
 
-                if (m_T2 >= 0)
+                if (timeLeft >= 0)
                 {
                     y += (int)(40 * s * gs.butScale);
                     string msg = statusFinishMsg;
@@ -1918,7 +1913,7 @@ public class menuRight : MonoBehaviour
                     }
 
                     offY = (int)(ch * 0.12f);
-                    Color tmp = GUI.color;
+                    Color savedColor = GUI.color;
                     if (noWay)
                     {
                         cost = "Need Lvl " + toyLevelRequired[a];
@@ -1937,7 +1932,7 @@ public class menuRight : MonoBehaviour
                     }
 
                     GUI.Label(new Rect(x + offX + requirementOff + (int)(requirementOff * 0.5f), y + offY, badgeWid, 60), cost, this.textStyle);
-                    GUI.color = tmp;
+                    GUI.color = savedColor;
 
                     offX = (int)(cw * 0.07f);
                     offY = (int)(ch * 0.33f);
@@ -2053,18 +2048,18 @@ public class menuRight : MonoBehaviour
                             {
                                 village.gs.m_SaveData.m_bells -= toyBuildCost[retVal];
 
-                                string bodyText;
+                                string verb;
 
                                 // Chooses "are" or "is" for the notification text from a trailing
                                 // "s" in the toy name, e.g. "Blocks are ready!" but "Train is
                                 // ready!".
                                 if (toyNames[retVal].EndsWith("s"))
                                 {
-                                    bodyText = "are";
+                                    verb = "are";
                                 }
                                 else
                                 {
-                                    bodyText = "is";
+                                    verb = "is";
                                 }
 
 								METRIC.SEND("toy|start|" + buildScr.GUID + "|" + toyNames[retVal] );
@@ -2075,7 +2070,7 @@ public class menuRight : MonoBehaviour
 								if(PUSH.Last_Toy_Sent_Time + 300 <= PUSH.Get_Current_Time())
 								{
 									PUSH.SetLastToySentTime();
-									PUSH.scheduleLocalNotification(buildScr.GUID, "Your " + toyNames[retVal] + " " + bodyText + " ready!", toyBuildTime[retVal]);
+									PUSH.scheduleLocalNotification(buildScr.GUID, "Your " + toyNames[retVal] + " " + verb + " ready!", toyBuildTime[retVal]);
 								}
 								buildScr.OnBuildToy(retVal, toyBuildTime[retVal], toyAwardBell[retVal], toyAwardXP[retVal],toyToolID[retVal]);
                                 quit = true;
@@ -2213,7 +2208,7 @@ public class menuRight : MonoBehaviour
                 {
                     drawMenuBackdrop();
                     quit = drawHeaderExit() || CloseMenuNow;
-                    int retVal = this.DrawQuestUnlock();
+                    int retVal = DrawQuestUnlock();
                     // 4 means a rewarded video was started; the quest is completed by the video
                     // callback, not here, so nothing is done this frame.
                     if (retVal == 4)
