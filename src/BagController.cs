@@ -55,9 +55,7 @@ public class BagController : MonoBehaviour
 	
     private void IOSOnMouseDrag ()
 	{
-		Vector3 curScreenPoint;
-		
-		curScreenPoint = new Vector3 (gs.touchDragPos.x, transform.position.y, screenSpace.z);
+		Vector3 curScreenPoint = new Vector3 (gs.touchDragPos.x, transform.position.y, screenSpace.z);
 		
 		Vector3 curPosition = Camera.main.ScreenToWorldPoint (curScreenPoint);
 		

@@ -47,9 +47,8 @@ public class FakeResponse : IResponse
 
 	public Dictionary<string, object> parsedBody()
 	{
-		Dictionary<string, object> dictionary = this.parsedResponse();
 		// Both canned replies contain a "body".
-		return (Dictionary<string, object>)dictionary["body"];
+		return (Dictionary<string, object>)this.parsedResponse()["body"];
 	}
 
 	private string id;

@@ -91,15 +91,15 @@ public class FloatIcon : MonoBehaviour {
 			pos.x = parent.transform.position.x;
 			pos.z = parent.transform.position.z;
 			transform.position = pos;
-			this.homePos.x = pos.x;
-			this.homePos.z = pos.z;
+			homePos.x = pos.x;
+			homePos.z = pos.z;
 		}
 		
 		
-		if(riseFade == true){
+		if(riseFade){
 			transform.Translate(Vector3.up*riseSpeed*Time.deltaTime);	
 		}else{
-			Vector3 pos = this.homePos;
+			Vector3 pos = homePos;
 			float sc = 1.0f;
 			// Offset runs 1.5 to 3.5 units above homePos, one full bob every pi/2 seconds.
 			pos.y += sc*2.5f+sc*Mathf.Sin(Time.timeSinceLevelLoad*4.0f);
@@ -113,21 +113,17 @@ public class FloatIcon : MonoBehaviour {
 			return;
 		}
 		
-		if(village.villageState != 0){
+		if(village.villageState != VillageScript.villageStates.playing){
 			return;	
 		}
 		
 		GUI.depth = 10;
 		
-		if(riseFade == true){
-			float pc = 1.0f;
-		
+		if(riseFade){
 			// Example: 1.5 of 3 seconds left gives alpha 0.5.
-			pc = timerLife/timerLifeTotal;
+			float alpha = timerLife/timerLifeTotal;
 			
-			Color frag = new Color(1.0f,1.0f,1.0f, pc);
-			
-			GUI.color = frag;
+			GUI.color = new Color(1.0f,1.0f,1.0f, alpha);
 		}
 		
 		Vector3 hud = Camera.main.WorldToScreenPoint(transform.position);

@@ -57,7 +57,7 @@ using System.Xml.Serialization;
 		/// </summary>
 		public void SetName()
 		{
-			string shahe=" ";
+			string separator=" ";
 			Name=string.Empty;
 			if (image != null) 
 			{
@@ -73,8 +73,8 @@ using System.Xml.Serialization;
 			}
 			else {
 				// No source was found, so drop the separating space to avoid a leading blank.
-				shahe=string.Empty;
+				separator=string.Empty;
 			}
-			Name+= shahe+"("+type.ToString()+")";
+			Name+= separator+"("+type.ToString()+")";
 		}
 	}

@@ -44,35 +44,35 @@ public class HowToPlayMenu : MonoBehaviour {
 		// Each line starting with ">" or "<" begins its own bold block, while consecutive plain
 		// lines merge into one normal block ending in newlines.
 		var paras = text.Split('\n');
-		var formattedNormal = new FormattedText();
-		formattedNormal.Style = "Normal";
+		var block = new FormattedText();
+		block.Style = "Normal";
 		foreach (var item in paras) {
 			var finalText = item;
 			var newLine = "\n";
 			if (item.StartsWith(">")) {
-				formattedNormal = new FormattedText();
-				AllText.Add(formattedNormal);
-				formattedNormal.Style = "Bold";
+				block = new FormattedText();
+				AllText.Add(block);
+				block.Style = "Bold";
 				finalText = item.Substring(1);
 				newLine = string.Empty;
 			} else if (item.StartsWith("<")) {
-				formattedNormal = new FormattedText();
-				AllText.Add(formattedNormal);
-				formattedNormal.Style = "Bold";
+				block = new FormattedText();
+				AllText.Add(block);
+				block.Style = "Bold";
 				finalText = item.Substring(1);
 				newLine = string.Empty;
 			} else {
-				if (formattedNormal.Style != "Normal" || AllText.Count == 0) {
-					formattedNormal = new FormattedText();
-					AllText.Add(formattedNormal);
-					formattedNormal.Style = "Normal";
+				if (block.Style != "Normal" || AllText.Count == 0) {
+					block = new FormattedText();
+					AllText.Add(block);
+					block.Style = "Normal";
 				}
 			}
-			formattedNormal.Text += finalText + newLine;
+			block.Text += finalText + newLine;
 		}
 		
 		// Border spacing is authored for 1024x768 and scaled per axis to the current screen.
-		ScreenScale = new Vector2(Screen.width / (float)1024, Screen.height / (float)768);
+		ScreenScale = new Vector2(Screen.width / 1024f, Screen.height / 768f);
 	}
 	
 	// Update is called once per frame
@@ -86,7 +86,7 @@ public class HowToPlayMenu : MonoBehaviour {
 			float delta = m_LastPos - Game.touchDragPos.y;
 			// Converts the screen-pixel drag into native-resolution units; a 20 px drag on a 1536
 			// px screen with native height 768 scrolls 10.
-			delta *= m_Controls.m_NativeResolution.y / (float)Screen.height;
+			delta *= m_Controls.m_NativeResolution.y / Screen.height;
 			ScrollAmt.y -= delta;
 			m_LastPos  = Game.touchDragPos.y;
 		} else {

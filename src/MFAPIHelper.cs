@@ -16,8 +16,8 @@ public class MFAPIHelper
 	/// </summary>
 	public static string GetId(Dictionary<string, object> dict)
 	{
-		Dictionary<string, object> dictionary = (Dictionary<string, object>)dict["_id"];
-		return dictionary["$oid"].ToString();
+		Dictionary<string, object> idObject = (Dictionary<string, object>)dict["_id"];
+		return idObject["$oid"].ToString();
 	}
 
 	public static float GetFloat(string key, Dictionary<string, object> dict)

@@ -24,9 +24,8 @@ public class MFAPIResponse : IResponse
 
 	public Dictionary<string, object> parsedBody()
 	{
-		Dictionary<string, object> dictionary = this.parsedResponse();
 		// Throws if the response has no "body" key.
-		return (Dictionary<string, object>)dictionary["body"];
+		return (Dictionary<string, object>)this.parsedResponse()["body"];
 	}
 
 	public WWW www;

@@ -25,9 +25,8 @@ public class ToyGrab : MonoBehaviour
 
 	private void OnMouseDrag()
 	{
-		Vector3 position = new Vector3(Input.mousePosition.x, Input.mousePosition.y, this.screenSpace.z);
-		Vector3 b = Camera.main.ScreenToWorldPoint(position);
-		base.transform.position = b;
+		Vector3 screenPoint = new Vector3(Input.mousePosition.x, Input.mousePosition.y, this.screenSpace.z);
+		base.transform.position = Camera.main.ScreenToWorldPoint(screenPoint);
 	}
 
 	private Vector3 velocity;

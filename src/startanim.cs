@@ -31,7 +31,7 @@ public class startanim : MonoBehaviour {
 		
 		
 		float time = anim.GetComponent<Animation>() [anim.clip.name].length;
-		if(addRandomTime == true){
+		if(addRandomTime){
 			// Random start spreads characters sharing the same clip so they do not move in step.
 			anim.GetComponent<Animation>() [anim.clip.name].time = Random.Range(0,time);
 		}else{

@@ -10,10 +10,10 @@ public class unlockObject : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		// Without a tagged manager or GameScript, the object is never removed.
-		manager = (GameObject)GameObject.FindGameObjectWithTag("manager");
+		manager = GameObject.FindGameObjectWithTag("manager");
 		if( manager != null )
 		{
-			gs = (GameScript)manager.GetComponent(typeof( GameScript )) as GameScript;
+			gs = manager.GetComponent(typeof( GameScript )) as GameScript;
 			if( gs == null )
 			{
 				Debug.LogError("ERROR! Couldn't find GameScript on gameManager");
@@ -29,11 +29,11 @@ public class unlockObject : MonoBehaviour {
 		OnUnlock( gs.m_SaveData.m_unlock );
 	}
 	
-	public void OnUnlock( int lockBits ) {
+	public void OnUnlock( int unlockBits ) {
 
 		// Bit unlockLevel tests level N; e.g. level 3 checks mask 8.
-		int hasLockBit = 1 << unlockLevel;
-		if( ( lockBits & hasLockBit ) == hasLockBit )
+		int levelBit = 1 << unlockLevel;
+		if( ( unlockBits & levelBit ) == levelBit )
 		{
 			// Destroying removes the object once its level is unlocked.
 			Destroy( gameObject );
