@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Job 18: the mini-games played through the host's scenes 4, 5 and 6 to their results and back to the village.</summary>
+	/// <summary>The mini-games played through the host's scenes 4, 5 and 6 to their results and back to the village.</summary>
 	[Collection("engine")]
 	public class MiniGameTests
 	{

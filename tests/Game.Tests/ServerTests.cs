@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The online jobs played against the game server stand-in on a free port.</summary>
+	/// <summary>The online parts of the game played against the game server stand-in on a free port.</summary>
 	[Collection("engine")]
 	public class ServerTests
 	{

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 21-23: device notifications, ads and the star shop, played through the host with the device, ad and
+	/// <summary>Device notifications, ads and the star shop, played through the host with the device, ad and
 	/// billing stand-ins.</summary>
 	[Collection("engine")]
 	public class ServicesTests

@@ -9,7 +9,7 @@ using Prefs = PreviewLabs.PlayerPrefs;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 1, 2, 3, 6 and 7: the start, options, clear village, help, and Play to the village.</summary>
+	/// <summary>The start, options, clear village, help, and Play to the village.</summary>
 	[Collection("engine")]
 	public class StartTests
 	{

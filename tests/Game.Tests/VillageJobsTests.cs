@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>Jobs 11-16 (construction, toys, tappables, level up, quests and the tutorial, grumpkin attacks) played through the
+	/// <summary>Construction, toys, tappables, level up, quests and the tutorial, and grumpkin attacks, played through the
 	/// village scene, and the rules they rest on.</summary>
 	[Collection("engine")]
 	public class VillageJobsTests
